@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BulletEffect : MonoBehaviour
+{
+    public virtual void PlayBulletEffect(Vector2 pos)
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BulletType : MonoBehaviour
+{
+    public enum Bullet
+    {
+        straight,
+        chaise,
+        lockon,
+    };
+}

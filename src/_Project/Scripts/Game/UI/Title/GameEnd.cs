@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GameEnd : MonoBehaviour
+{
+    public void GameQuit(){
+        Application.Quit();
+    }
+}
