@@ -8,8 +8,6 @@ using DG;
 using DG.Tweening;
 using static System.TimeZoneInfo;
 using System;
-using static SkillArchive;
-using static ActiveSkillBase;
 
 public class NewPlayerControler : SkillReactiveUnit
 {
@@ -559,7 +557,7 @@ public class NewPlayerControler : SkillReactiveUnit
         SingletonMonoBehaviour<SEManager>.Instance.Play("SE/NormalShot2", 0.2f);
     }
 
-    protected override IObservable<Unit> CreateSkillStream(SkillArchive.SkillType type)
+    protected override IObservable<UniRx.Unit> CreateSkillStream(SkillType type)
     {
         // ここはデータベースから「今装備中（Upgrade後）の値」を取る
         float power = SingletonMonoBehaviour<SkillDatabase>.Instance.Value(type);
@@ -567,35 +565,35 @@ public class NewPlayerControler : SkillReactiveUnit
         return type switch
         {
             // 縮小スキル
-            SkillType.PlayerSizeDown => Observable.Return(Unit.Default)
+            SkillType.PlayerSizeDown => Observable.Return(UniRx.Unit.Default)
                 .Do(_ => ApplySizeDown(power)),
 
             // 拡大スキル
-            SkillType.PlayerSizeUp => Observable.Return(Unit.Default)
+            SkillType.PlayerSizeUp => Observable.Return(UniRx.Unit.Default)
                 .Do(_ => ApplySizeUp(power)),
 
             _ => base.CreateSkillStream(type)
         };
     }
 
-    IObservable<Unit> ApplySizeDown(float scale = .75f)
+    IObservable<UniRx.Unit> ApplySizeDown(float scale = .75f)
     {
         SetScale(transform.localScale * scale);
         speed = _defaultSnapshot.Value.Speed * scale * 2;
         Debug.Log($"[適用] サイズ: {transform.localScale}, 速度: {speed}");
-        return Observable.Return(Unit.Default);
+        return Observable.Return(UniRx.Unit.Default);
     }
 
-    IObservable<Unit> ApplySizeUp(float size = 1.5f)
+    IObservable<UniRx.Unit> ApplySizeUp(float size = 1.5f)
     {
         SetScale(transform.localScale * size);
         playerManager.baseAttack.Value = (_defaultSnapshot.Value.BaseAttack * (int)(size * 100)) / 100;
         speed = _defaultSnapshot.Value.Speed * .5f;
         Debug.Log($"[適用] サイズ: {transform.localScale}, 速度: {speed}");
-        return Observable.Return(Unit.Default);
+        return Observable.Return(UniRx.Unit.Default);
     }
 
-    protected override void OnReapplySkill(SkillArchive.SkillType skill)
+    protected override void OnReapplySkill(SkillType skill)
     {
         switch (skill)
         {
@@ -609,7 +607,7 @@ public class NewPlayerControler : SkillReactiveUnit
         }
     }
 
-    IObservable<Unit> LockAutoCharge()
+    IObservable<UniRx.Unit> LockAutoCharge()
     {
         {
             playerManager.ChargeGaugeMax = _defaultSnapshot.Value.MaxGauge;
@@ -652,7 +650,7 @@ public class NewPlayerControler : SkillReactiveUnit
         return Observable.Merge(overDrive, overChaffSwitch);
     }
 
-    IObservable<Unit> UnLockAutoCharge(float maxCount)
+    IObservable<UniRx.Unit> UnLockAutoCharge(float maxCount)
     {
         //スキルを発動
         playerManager.ChargeGaugeMax = (int)maxCount;
@@ -685,10 +683,10 @@ public class NewPlayerControler : SkillReactiveUnit
                 playerManager.chaff.Value = 0;
                 playerManager.chaffAciton.Value = true;
             })
-            .Select(_ => Unit.Default);
+            .Select(_ => UniRx.Unit.Default);
     }
 
-    IObservable<Unit> LockLimitTimer()
+    IObservable<UniRx.Unit> LockLimitTimer()
     {
         {
             playerManager.invincibleTime.Value = _defaultSnapshot.Value.invincibleTime;
@@ -704,10 +702,10 @@ public class NewPlayerControler : SkillReactiveUnit
 
                   playerManager.limitTimer.Value = time;
               })
-              .Select(_ => Unit.Default);
+              .Select(_ => UniRx.Unit.Default);
     }
 
-    IObservable<Unit> UnLockLimitTimer(float invincibleTime)
+    IObservable<UniRx.Unit> UnLockLimitTimer(float invincibleTime)
     {
         playerManager.invincibleTime.Value = invincibleTime;
 
@@ -721,6 +719,6 @@ public class NewPlayerControler : SkillReactiveUnit
 
                   playerManager.limitTimer.Value = time;
               })
-              .Select(_ => Unit.Default);
+              .Select(_ => UniRx.Unit.Default);
     }
 }

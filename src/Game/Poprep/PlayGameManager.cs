@@ -34,7 +34,10 @@ public class PlayerManager : KanKikuchi.AudioManager.SingletonMonoBehaviour<Play
         Normal,
         Way,
         Laiser,
-        Chain
+        Chain,
+        Laser,
+        Dicelaser,
+        Burst
     }
 
     public enum Gamelevel

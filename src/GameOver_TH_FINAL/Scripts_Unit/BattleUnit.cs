@@ -75,7 +75,7 @@ public abstract class BattleUnit : SkillReactiveUnit
     /// レーザーとかはこっち
     /// </summary>
     /// <param name="type"></param>
-    protected override System.IObservable<Unit> CreateSkillStream(SkillType type)
+    protected override System.IObservable<UniRx.Unit> CreateSkillStream(SkillType type)
     {
         return base.CreateSkillStream(type);
     }

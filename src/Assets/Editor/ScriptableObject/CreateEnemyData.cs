@@ -25,7 +25,9 @@ public class EnemyData : ScriptableObject
         delayLock,
         BossCenterPos,
         Circle,       //  円運動.
-        SideStaraight   //側で直進  
+        SideStaraight,   //側で直進  
+        RotCounterClockWise,
+        RotClockWise
     }
     #endregion
 

@@ -253,7 +253,7 @@ public class Zako : BattleUnit
             .Where(_ => !dead)
             .Subscribe(_ =>
             {
-                ColliderHit();
+                ColliderHit(false);
             })
             .AddTo(subscriptions);
         this.ObserveEveryValueChanged(_ => playerManager.gameState.Value)
@@ -286,7 +286,7 @@ public class Zako : BattleUnit
         {
             case 8:
                 //自機通常弾ヒット=>爆発
-                GetOrCreateSubject(SkillType.HitChaiser).OnNext(Unit.Default);
+                GetOrCreateSubject(SkillType.HitChaiser).OnNext(UniRx.Unit.Default);
                 //ヒットアニメーション
                 HitAnimation();
                 hp -= damge;
@@ -551,7 +551,7 @@ public class Zako : BattleUnit
 
 
     }
-    protected override IObservable<Unit> CreateSkillStream(SkillType type) => type switch
+    protected override IObservable<UniRx.Unit> CreateSkillStream(SkillType type) => type switch
     {
         SkillType.HitChaiser => GetOrCreateSubject(SkillType.HitChaiser)
             .Where(_ => hp > 0 && gameObject.activeSelf && IsOnScreen())
@@ -560,9 +560,9 @@ public class Zako : BattleUnit
 
         SkillType.ChargeHoming => this.ChaiseZakoLaser(),
         SkillType.PlayerCounter => this.ChaiseCounter(),
-        _ => Observable.Empty<Unit>()
+        _ => Observable.Empty<UniRx.Unit>()
     };
-    private IObservable<Unit> ChaiseZakoLaser()
+    private IObservable<UniRx.Unit> ChaiseZakoLaser()
     {
         return playerManager.ChaffChrge
                .ObserveEveryValueChanged(a => (int)a.Value)
@@ -571,13 +571,13 @@ public class Zako : BattleUnit
                 .Where(_ => 0 < hp)
                 .Where(_ => gameObject.activeSelf)
                 .Where(_ => IsOnScreen())
-                .Select(_ => Unit.Default)
+                .Select(_ => UniRx.Unit.Default)
                 .Do(_ =>
                 {
                     bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, playerManager.optionBulletCount.Value,1);
                 });
     }
-    private IObservable<Unit> ChaiseCounter()
+    private IObservable<UniRx.Unit> ChaiseCounter()
     {
         return this.ObserveEveryValueChanged(_ => playerManager.playerHit.Value)
               .DistinctUntilChanged()
@@ -585,7 +585,7 @@ public class Zako : BattleUnit
                .Where(_ => 0 < hp)
                .Where(_ => gameObject.activeSelf)
                .Where(_ => IsOnScreen())
-               .Select(_ => Unit.Default)
+               .Select(_ => UniRx.Unit.Default)
                .Do(_ =>
                {
                    bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, playerManager.optionBulletCount.Value,1);

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using KanKikuchi.AudioManager;
 using UniRx;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
 {
     protected readonly Dictionary<SkillType, IDisposable> _skillStreams = new Dictionary<SkillType, IDisposable>();
     private readonly HashSet<SkillType> _activeSkills = new HashSet<SkillType>();
-    protected readonly Dictionary<SkillType, Subject<Unit>> skillSubjects = new Dictionary<SkillType, Subject<Unit>>();
+    protected readonly Dictionary<SkillType, Subject<UniRx.Unit>> skillSubjects = new Dictionary<SkillType, Subject<UniRx.Unit>>();
     protected readonly CompositeDisposable disposables = new CompositeDisposable();
     private readonly CompositeDisposable _switchDisposables = new CompositeDisposable();
     protected SkillSnapshot? _defaultSnapshot;
@@ -78,11 +78,11 @@ public abstract class SkillReactiveUnit : MonoBehaviour
     #endregion
 
     #region スキル共通 Subject
-    protected Subject<Unit> GetOrCreateSubject(SkillType type)
+    protected Subject<UniRx.Unit> GetOrCreateSubject(SkillType type)
     {
         if (!skillSubjects.TryGetValue(type, out var subject))
         {
-            subject = new Subject<Unit>();
+            subject = new Subject<UniRx.Unit>();
             skillSubjects[type] = subject;
         }
         return subject;
@@ -145,7 +145,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
         return sub;
     }
 
-    private IDisposable StartSwitchableSkillStream(SkillType type, Func<IObservable<Unit>> streamFactory)
+    private IDisposable StartSwitchableSkillStream(SkillType type, Func<IObservable<UniRx.Unit>> streamFactory)
     {
         if (_activeSkills.Contains(type)) StopSkillStream(type);
         var stream = streamFactory();
@@ -188,8 +188,8 @@ public abstract class SkillReactiveUnit : MonoBehaviour
     #region Switch登録
     protected void RegisterSwitch(
         SkillType triggerSkill,
-        Func<IObservable<Unit>> lockedStream,
-        Func<IObservable<Unit>> unlockedStream)
+        Func<IObservable<UniRx.Unit>> lockedStream,
+        Func<IObservable<UniRx.Unit>> unlockedStream)
     {
         RestartSwitchableStream(triggerSkill, lockedStream, unlockedStream);
 
@@ -206,8 +206,8 @@ public abstract class SkillReactiveUnit : MonoBehaviour
     }
     private void RestartSwitchableStream(
     SkillType triggerSkill,
-    Func<IObservable<Unit>> lockedStream,
-    Func<IObservable<Unit>> unlockedStream)
+    Func<IObservable<UniRx.Unit>> lockedStream,
+    Func<IObservable<UniRx.Unit>> unlockedStream)
     {
         // 再起動前に既存のストリームを停止
         StopSkillStream(triggerSkill);
@@ -227,7 +227,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
     #endregion
 
     #region 最初に当てるスナップショットを作る
-    protected virtual IObservable<Unit> CreateSkillStream(SkillType type) => Observable.Empty<Unit>();
+    protected virtual IObservable<UniRx.Unit> CreateSkillStream(SkillType type) => Observable.Empty<UniRx.Unit>();
     protected virtual SkillSnapshot CreateSnapshot(SkillType type) => new SkillSnapshot();
     #endregion
 

@@ -60,7 +60,7 @@ public class SkillSelectionUI : MonoBehaviour
         // 選択肢更新時にUIを更新
         selectionManager.OnChoicesUpdated.Subscribe(data =>
         {
-            UpdateDisplay(data.choices, data.rerolls, data.rerollIndex);
+            UpdateDisplay(data.choices, data.rerollCounts, data.refreshedIndex);
         }).AddTo(this);
     }
 
@@ -143,11 +143,11 @@ public class SkillSelectionUI : MonoBehaviour
         }
 
         // ②【スライドアニメ】
-        List<Subject<Unit>> slideComplete = new List<Subject<Unit>>();
+        List<Subject<UniRx.Unit>> slideComplete = new List<Subject<UniRx.Unit>>();
         for(int i = 0; i < displayCount; i++)
         {
             RectTransform rt = choicePanels[i].GetComponent<RectTransform>();
-            Subject<Unit> subject = new Subject<Unit>();
+            Subject<UniRx.Unit> subject = new Subject<UniRx.Unit>();
             slideComplete.Add(subject);
 
             rt.DOAnchorPosY(0, slideInDuration)
@@ -160,7 +160,7 @@ public class SkillSelectionUI : MonoBehaviour
                 })
                 .OnComplete(() =>
                 {
-                    subject.OnNext(Unit.Default);
+                    subject.OnNext(UniRx.Unit.Default);
                     subject.OnCompleted();
                 });
         }
@@ -173,14 +173,14 @@ public class SkillSelectionUI : MonoBehaviour
 
         // ③【マスクフェードアウト】全パネルのDescriptionを表示 → マスクを開く
         // ★ 全マスクを同時にフェードアウト
-        IEnumerable<Subject<Unit>> maskList = choicePanels
+        IEnumerable<Subject<UniRx.Unit>> maskList = choicePanels
             .Take(displayCount)
             .Select(p =>
             {
-                Subject<Unit> s = new Subject<Unit>();
+                Subject<UniRx.Unit> s = new Subject<UniRx.Unit>();
                 if(p.fadeSettings.fadeMaterial == null)
                 {
-                    s.OnNext(Unit.Default);
+                    s.OnNext(UniRx.Unit.Default);
                     s.OnCompleted();
                     return s;
                 }
@@ -206,7 +206,7 @@ public class SkillSelectionUI : MonoBehaviour
                     })
                     .OnComplete(() =>
                     {
-                        s.OnNext(Unit.Default);
+                        s.OnNext(UniRx.Unit.Default);
                         s.OnCompleted();
                     });
 
@@ -380,13 +380,13 @@ public class SkillSelectionUI : MonoBehaviour
     private IEnumerator PostSelectionAnimationCoroutine(int selectedIndex)
     {
         // ===== フェーズ1：選択されたスキルを他より拡大 =====
-        List<Subject<Unit>> scaleComplete = new List<Subject<Unit>>();
+        List<Subject<UniRx.Unit>> scaleComplete = new List<Subject<UniRx.Unit>>();
 
         for(int i = 0; i < choicePanels.Length; i++)
         {
             ChoiceUIPanel panel = choicePanels[i];
             RectTransform rt = panel.GetComponent<RectTransform>();
-            Subject<Unit> subject = new Subject<Unit>();
+            Subject<UniRx.Unit> subject = new Subject<UniRx.Unit>();
             scaleComplete.Add(subject);
 
             if(i == selectedIndex)
@@ -397,7 +397,7 @@ public class SkillSelectionUI : MonoBehaviour
                 scaleSeq.Append(rt.DOScale(1.05f, selectionScaleDuration * 0.5f));
                 scaleSeq.OnComplete(() =>
                 {
-                    subject.OnNext(Unit.Default);
+                    subject.OnNext(UniRx.Unit.Default);
                     subject.OnCompleted();
                 });
             }
@@ -419,7 +419,7 @@ public class SkillSelectionUI : MonoBehaviour
                     .SetEase(Ease.OutQuad)
                     .OnComplete(() =>
                     {
-                        subject.OnNext(Unit.Default);
+                        subject.OnNext(UniRx.Unit.Default);
                         subject.OnCompleted();
                     });
             }
@@ -432,9 +432,9 @@ public class SkillSelectionUI : MonoBehaviour
         yield return new WaitForSeconds(postSelectionDelay);
 
         // ===== フェーズ3：UI完全消滅 =====
-        IEnumerable<Subject<Unit>> fadeOutComplete = choicePanels.Select(p =>
+        IEnumerable<Subject<UniRx.Unit>> fadeOutComplete = choicePanels.Select(p =>
         {
-            Subject<Unit> subject = new Subject<Unit>();
+            Subject<UniRx.Unit> subject = new Subject<UniRx.Unit>();
             DOTween.To(
                 () => p.canvasGroup.alpha,
                 a => p.canvasGroup.alpha = a,
@@ -444,7 +444,7 @@ public class SkillSelectionUI : MonoBehaviour
                 .SetEase(Ease.InQuad)
                 .OnComplete(() =>
                 {
-                    subject.OnNext(Unit.Default);
+                    subject.OnNext(UniRx.Unit.Default);
                     subject.OnCompleted();
                 });
             return subject;

@@ -25,7 +25,7 @@ public class ChoiceUIPanel : MonoBehaviour
     [Header("Animation")]
     [SerializeField] public FadeAnimationSettings fadeSettings = new FadeAnimationSettings();
 
-    private readonly Subject<Unit> onFadeCompleted = new Subject<Unit>();
+    private readonly Subject<UniRx.Unit> onFadeCompleted = new Subject<UniRx.Unit>();
 
     private Action onSelect;
     private Action onReroll;
@@ -38,7 +38,7 @@ public class ChoiceUIPanel : MonoBehaviour
     public TextMeshProUGUI DescriptionText => descriptionText;
 
     // 再利用フェードアニメの外部監視用
-    public IObservable<Unit> OnFadeCompleted => onFadeCompleted;
+    public IObservable<UniRx.Unit> OnFadeCompleted => onFadeCompleted;
 
     private void Awake()
     {
@@ -250,7 +250,7 @@ public class ChoiceUIPanel : MonoBehaviour
     {
         if (fadeSettings.fadeMaterial == null) yield break;
 
-        var subject = new Subject<Unit>();
+        var subject = new Subject<UniRx.Unit>();
 
         float startValue = target > 0.5f ? 0f : 1f;
         DOTween.To(() => startValue,
@@ -262,7 +262,7 @@ public class ChoiceUIPanel : MonoBehaviour
                .OnComplete(() =>
                {
                    fadeSettings.fadeMaterial.SetFloat("_CutOff", target);
-                   subject.OnNext(Unit.Default);
+                   subject.OnNext(UniRx.Unit.Default);
                    subject.OnCompleted();
                });
 

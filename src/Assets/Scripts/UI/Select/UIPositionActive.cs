@@ -16,7 +16,8 @@ public class UIPositionActive : MonoBehaviour
         collectBoost,
         energyBoost,
         bulletBoost,
-        allBoost
+        allBoost,
+        none
     }
 
     [SerializeField]

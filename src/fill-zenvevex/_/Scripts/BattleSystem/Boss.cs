@@ -15,14 +15,14 @@ public class Boss : BattleUnit
     SpriteRenderer shield;
     Tween flashAnima, shieldFlashAnima;
     #region Skill
-    protected override IObservable<Unit> CreateSkillStream(SkillType type)
+    protected override IObservable<UniRx.Unit> CreateSkillStream(SkillType type)
     {
         switch (type)
         {
             case SkillType.HitChaiser: return GetOrCreateSubject(SkillType.HitChaiser).Where(_ => IsOnScreen()).ThrottleFirst(TimeSpan.FromSeconds(0.25)).Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, 8, playerManager.optionBulletCount.Value); });
             case SkillType.ChargeHoming: return ChaiseZakoLaser();
             case SkillType.PlayerCounter: return ChaiseCounter();
-            default: return Observable.Empty<Unit>();
+            default: return Observable.Empty<UniRx.Unit>();
         }
     }
     #endregion
@@ -91,26 +91,26 @@ public class Boss : BattleUnit
         .Subscribe(_ => BounusEnergy())
         .AddTo(this.gameObject);
     }
-    private IObservable<Unit> ChaiseZakoLaser()
+    private IObservable<UniRx.Unit> ChaiseZakoLaser()
     {
         return playerManager.ChaffChrge
                  .ObserveEveryValueChanged(a => (int)a.Value)
                  .DistinctUntilChanged()
                  .Where(a => 0 < a)
                  .Where(_ => playerManager.gameState.Value == PlayerManager.GameState.battle)
-                 .Select(_ => Unit.Default)
+                 .Select(_ => UniRx.Unit.Default)
                  .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, playerManager.optionBulletCount.Value, 1); });
 
 
     }
-    private IObservable<Unit> ChaiseCounter()
+    private IObservable<UniRx.Unit> ChaiseCounter()
     {
         return this
             .ObserveEveryValueChanged(_ => playerManager.playerHit.Value)
             .DistinctUntilChanged()
             .Where(a => a)
             .Where(_ => playerManager.gameState.Value == PlayerManager.GameState.battle)
-            .Select(_ => Unit.Default)
+            .Select(_ => UniRx.Unit.Default)
             .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, playerManager.optionBulletCount.Value, 1); });
     }
     private void OnBossSpawn()
@@ -172,7 +172,7 @@ public class Boss : BattleUnit
     {
         switch (target.gameObject.layer)
         {
-            case 8: GetOrCreateSubject(SkillType.HitChaiser).OnNext(Unit.Default); break;
+            case 8: GetOrCreateSubject(SkillType.HitChaiser).OnNext(UniRx.Unit.Default); break;
             case 12:
                 if (playerManager.playerHit.Value) return;
                 playerManager.playerHit.Value = true;

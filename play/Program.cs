@@ -1,0 +1,96 @@
+// The start: builds the game's scene and runs its frames as a run file says (see README.md).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length < 1) { Console.Error.WriteLine("usage: dotnet run --project play -- RUN.txt [harness]"); return 2; }
+        var commands = Parse(File.ReadAllLines(args[0]));
+        Engine.Boot(Scene.Build);
+        Run(commands);
+        return 0;
+    }
+
+    public static List<(int frame, string verb, string arg)> Parse(IEnumerable<string> lines)
+    {
+        var list = new List<(int, string, string)>();
+        foreach (var raw in lines)
+        {
+            var line = raw.Split('#')[0].Trim();
+            if (line.Length == 0) continue;
+            var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            list.Add((int.Parse(parts[0]), parts[1], parts.Length > 2 ? parts[2] : ""));
+        }
+        return list.OrderBy(c => c.Item1).ToList();
+    }
+
+    /// <summary>Runs frames up to the last command (or quit): input before a frame, dump after it.</summary>
+    public static void Run(List<(int frame, string verb, string arg)> commands)
+    {
+        int last = commands.Count == 0 ? 0 : commands.Max(c => c.frame);
+        while (Engine.frameCount < last && !Engine.quitRequested)
+        {
+            int frame = Engine.frameCount + 1;
+            var now = commands.Where(c => c.frame == frame).ToList();
+            foreach (var (_, verb, arg) in now)
+            {
+                if (verb == "press") InputSystem.Press(arg);
+                else if (verb == "release") InputSystem.Release(arg);
+                else if (verb == "click") Click(arg);
+            }
+            Engine.Step();
+            if (now.Any(c => c.verb == "dump")) Console.Out.Write(Dump());
+            if (now.Any(c => c.verb == "quit")) break;
+        }
+    }
+
+    /// <summary>What the EventSystem does on a pointer click on the named object: down (selects), up, click, up the hierarchy.</summary>
+    public static void Click(string name)
+    {
+        var go = GameObject.Find(name);
+        if (go == null) { Debug.LogWarning($"click: no active object named {name}"); return; }
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    /// <summary>The screen as text: each active object in hierarchy order with its position and what a player sees of it.</summary>
+    public static string Dump()
+    {
+        var sb = new System.Text.StringBuilder($"--- frame {Engine.frameCount} ---\n");
+        void Walk(Transform t, int depth)
+        {
+            if (!t.gameObject.activeSelf) return;
+            var p = t is RectTransform rt ? (Vector3)rt.anchoredPosition : t.position;
+            var seen = new List<string>();
+            foreach (var c in t.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case TMP_Text text: seen.Add($"text \"{text.text?.Replace("\n", "\\n")}\" a={text.alpha:F2}"); break;
+                    case Image img: seen.Add($"image fill={img.fillAmount:F2} a={img.color.a:F2}"); break;
+                    case Slider s: seen.Add($"slider {s.value:F2}"); break;
+                    case CanvasGroup cg: seen.Add($"group a={cg.alpha:F2}"); break;
+                    case Button b: seen.Add(b.interactable ? "button" : "button (off)"); break;
+                    case SpriteRenderer sr: seen.Add($"sprite a={sr.color.a:F2}"); break;
+                }
+            }
+            sb.Append(new string(' ', depth * 2)).Append(t.gameObject.name).Append($" ({p.x:F1}, {p.y:F1})");
+            if (seen.Count > 0) sb.Append(" ").Append(string.Join(", ", seen));
+            sb.Append('\n');
+            foreach (Transform ch in t) Walk(ch, depth + 1);
+        }
+        foreach (var root in Engine.Roots().ToArray()) Walk(root.transform, 0);
+        return sb.ToString();
+    }
+}

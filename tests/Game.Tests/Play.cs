@@ -1,0 +1,39 @@
+// Test helpers: the scene built through play/Scene.cs as the start does, frames stepped with input, output captured.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class Play : IDisposable
+{
+    protected readonly StringWriter log = new StringWriter();
+    readonly TextWriter stdout = Console.Out;
+    protected readonly string saveDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected Play()
+    {
+        Directory.CreateDirectory(saveDir);
+        Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);
+        Console.SetOut(log);
+        Engine.Boot(Scene.Build);
+    }
+
+    protected static PlayerManager PM => PlayerManager.Instance;
+    protected static EnemyManager EM => EnemyManager.Instance;
+
+    protected static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
+    protected static void Press(string path, int frames = 1) { InputSystem.Press(path); Frames(frames); }
+    protected static void Release(string path, int frames = 1) { InputSystem.Release(path); Frames(frames); }
+    protected static T Find<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Console.SetOut(stdout);
+        Environment.SetEnvironmentVariable("GAME_SAVE_DIR", null);
+        try { Directory.Delete(saveDir, true); } catch (IOException) { }
+    }
+}
