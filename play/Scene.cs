@@ -4,7 +4,10 @@ using System;
 using System.Reflection;
 using UniRx;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
@@ -15,9 +18,31 @@ public static partial class Scene
     public static void Build()
     {
         Core();
+        Title();      // issue 4: title, menus, records, options
+        KeyConfig();  // issue 5: key config in the options panel
+        Skills();     // issue 6: skill pick and SkillDatabase
+        Player();     // issue 7: player, bullets, OverDrive, turrets
+        Enemies();    // issue 8: waves and the boss
+        Parry();      // issue 9: parry, shield and impact
+        Energy();     // issue 10: energy drops and power-ups
+        Rounds();     // issue 11: READY, timer, pause, result
     }
 
-    static Camera camera;
+    // Each part of the scene lives in its own file (Scene.<Part>.cs).
+    static partial void Title();
+    static partial void KeyConfig();
+    static partial void Skills();
+    static partial void Player();
+    static partial void Enemies();
+    static partial void Parry();
+    static partial void Energy();
+    static partial void Rounds();
+
+    public static Camera camera;
+    /// <summary>The game's AudioMixer with its exposed floats "BGM", "SE", "MASTER" and "BGMLowPass".</summary>
+    public static AudioMixer mixer;
+    /// <summary>The global post-processing volume: DepthOfField, Vignette, ColorAdjustments.</summary>
+    public static Volume volume;
 
     static void Core()
     {
@@ -60,11 +85,23 @@ public static partial class Scene
         Add<GameSystemManager>(system);
         Add<GameLevelSetter>(system);
         Add<SaveManager>(system);
-        Add<GameReset>(system);
 
-        var volume = Add<Volume>(New("Global Volume"));
+        mixer = Asset<AudioMixer>("GameMixer");
+        mixer.AddExposedParameter("BGM", 0f);
+        mixer.AddExposedParameter("SE", 0f);
+        mixer.AddExposedParameter("MASTER", 0f);
+        mixer.AddExposedParameter("BGMLowPass", 22000f);
+        Add<GameReset>(system, new { mixer });
+
+        volume = Add<Volume>(New("Global Volume"));
         volume.profile = new VolumeProfile();
-        volume.profile.Add<DepthOfField>();
+        volume.profile.Add<DepthOfField>(true).mode.value = DepthOfFieldMode.Bokeh;
+        volume.profile.Add<Vignette>(true);
+        volume.profile.Add<ColorAdjustments>(true);
+
+        var events = New("EventSystem");
+        Add<EventSystem>(events);
+        Add<InputSystemUIInputModule>(events);
         var canvas = Canvas("Canvas");
         var slider = Add<Slider>(NewUI("FocusSlider", canvas, 0, -360, 300, 20), new { minValue = 0f, maxValue = 10f });
         Add<SetValue>(New("DepthSetting"), new { volume, slider });

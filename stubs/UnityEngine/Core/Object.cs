@@ -58,7 +58,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         bool activeSelfValue = true;
-        internal bool destroyQueued;
         public int layer;
         public string tag = "Untagged";
 
