@@ -15,7 +15,7 @@ public static class Program
     {
         if (args.Length < 1) { Console.Error.WriteLine("usage: dotnet run --project play -- RUN.txt [harness]"); return 2; }
         var commands = Parse(File.ReadAllLines(args[0]));
-        Engine.Boot(Scene.Build);
+        Engine.Boot(args.Length > 1 && args[1] == "harness" ? Harness.Build : Scene.Build);
         Run(commands);
         return 0;
     }
@@ -78,11 +78,16 @@ public static class Program
                 switch (c)
                 {
                     case TMP_Text text: seen.Add($"text \"{text.text?.Replace("\n", "\\n")}\" a={text.alpha:F2}"); break;
-                    case Image img: seen.Add($"image fill={img.fillAmount:F2} a={img.color.a:F2}"); break;
+                    case Image img: seen.Add($"image fill={img.fillAmount:F2} a={img.color.a:F2}"
+                        + (img.material.HasProperty("_Slider") ? $" _Slider={img.material.GetFloat("_Slider"):F2}" : "")); break;
                     case Slider s: seen.Add($"slider {s.value:F2}"); break;
                     case CanvasGroup cg: seen.Add($"group a={cg.alpha:F2}"); break;
                     case Button b: seen.Add(b.interactable ? "button" : "button (off)"); break;
                     case SpriteRenderer sr: seen.Add($"sprite a={sr.color.a:F2}"); break;
+                    // no physics runs: a body and its joints show the values the scripts set
+                    case Rigidbody2D rb: seen.Add($"body drag={rb.drag:F2}"); break;
+                    case Joint2D j: seen.Add($"{j.GetType().Name} {(j.enabled ? "on" : "off")}"); break;
+                    case PlayerManager pm: seen.Add($"state {pm.gameState.Value}"); break;
                 }
             }
             sb.Append(new string(' ', depth * 2)).Append(t.gameObject.name).Append($" ({p.x:F1}, {p.y:F1})");

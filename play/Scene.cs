@@ -109,7 +109,7 @@ public static partial class Scene
 
     /// <summary>The input actions asset of the PlayerInput: map "Action" (KeyBindingDisplay2's name) with Move, Fire, Parry
     /// and Pause, schemes "Keyboard&Mouse" and "GamePad".</summary>
-    static InputActionAsset Actions()
+    internal static InputActionAsset Actions()
     {
         var asset = ScriptableObject.CreateInstance<InputActionAsset>();
         var map = asset.AddActionMap("Action");

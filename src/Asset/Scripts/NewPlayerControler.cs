@@ -59,6 +59,7 @@ public class NewPlayerControler : SkillReactiveUnit
 
         RegisterDefaultRestorer(() => speed = _defaultSnapshot.Value.Speed);
         RegisterDefaultRestorer(() => transform.localScale = _defaultSnapshot.Value.Scale);
+        RegisterDefaultRestorer(() => playerManager.baseAttack.Value = _defaultSnapshot.Value.BaseAttack);
        
     }
 

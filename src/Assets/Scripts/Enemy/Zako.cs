@@ -574,7 +574,7 @@ public class Zako : BattleUnit
                 .Select(_ => UniRx.Unit.Default)
                 .Do(_ =>
                 {
-                    bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, playerManager.optionBulletCount.Value,1);
+                    bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, 9, playerManager.optionBulletCount.Value);
                 });
     }
     private IObservable<UniRx.Unit> ChaiseCounter()
@@ -588,7 +588,7 @@ public class Zako : BattleUnit
                .Select(_ => UniRx.Unit.Default)
                .Do(_ =>
                {
-                   bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, playerManager.optionBulletCount.Value,1);
+                   bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, gameObject, 9, playerManager.optionBulletCount.Value);
                });
 
     }

@@ -99,7 +99,7 @@ public class Boss : BattleUnit
                  .Where(a => 0 < a)
                  .Where(_ => playerManager.gameState.Value == PlayerManager.GameState.battle)
                  .Select(_ => UniRx.Unit.Default)
-                 .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, playerManager.optionBulletCount.Value, 1); });
+                 .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, 9, playerManager.optionBulletCount.Value); });
 
 
     }
@@ -111,7 +111,7 @@ public class Boss : BattleUnit
             .Where(a => a)
             .Where(_ => playerManager.gameState.Value == PlayerManager.GameState.battle)
             .Select(_ => UniRx.Unit.Default)
-            .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, playerManager.optionBulletCount.Value, 1); });
+            .Do(_ => { bulletManager.ZakoChaiserBullet(playerManager.playerPosition.Value, this.gameObject, 9, playerManager.optionBulletCount.Value); });
     }
     private void OnBossSpawn()
     {
