@@ -99,7 +99,9 @@ public static partial class Scene
 
         // ----- OverDrive sweep: parked below the screen (its local origin); during OverDrive it rises under the player's x
         // with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone) that shrinks as ODTimer drains -----
-        var odRoot = New("OverDrive");
+        // It lives under the battle-only objects (BattleObject): its Start, which completes every tween outside battle
+        // ("at game end"), first runs when a battle begins
+        var odRoot = New("OverDrive", GameObject.Find("BattleField")?.transform);
         odRoot.transform.position = new Vector3(0, -15, 0);
         var od = New("ODAction", odRoot.transform);
         od.layer = CrashLayer;

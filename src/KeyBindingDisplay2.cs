@@ -487,8 +487,8 @@ public class KeyBindingDisplay2 : MonoBehaviour
 
         // WASDキーのパスを取得（Composite直後の4つ）
         var upPath = compositeIndex + 1 < allBindings.Length ? allBindings[compositeIndex + 1].effectivePath : "";
-        var downPath = compositeIndex + 2 < allBindings.Length ? allBindings[compositeIndex + 2].effectivePath : "";
-        var leftPath = compositeIndex + 3 < allBindings.Length ? allBindings[compositeIndex + 3].effectivePath : "";
+        var downPath = compositeIndex + 3 < allBindings.Length ? allBindings[compositeIndex + 3].effectivePath : "";
+        var leftPath = compositeIndex + 2 < allBindings.Length ? allBindings[compositeIndex + 2].effectivePath : "";
         var rightPath = compositeIndex + 4 < allBindings.Length ? allBindings[compositeIndex + 4].effectivePath : "";
 
         // パスが正しく取得できているか確認

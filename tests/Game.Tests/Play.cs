@@ -24,6 +24,8 @@ public abstract class Play : IDisposable
     protected static PlayerManager PM => PlayerManager.Instance;
     protected static EnemyManager EM => EnemyManager.Instance;
 
+    /// <summary>Lets the title intro end (the state becomes startSelecter), as a player waits for the menu.</summary>
+    protected static void Menu() { for (int i = 0; i < 600 && PM.gameState.Value == PlayerManager.GameState.title; i++) Engine.Step(); }
     protected static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
     protected static void Press(string path, int frames = 1) { InputSystem.Press(path); Frames(frames); }
     protected static void Release(string path, int frames = 1) { InputSystem.Release(path); Frames(frames); }

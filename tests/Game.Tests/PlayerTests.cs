@@ -11,13 +11,7 @@ public class PlayerTests : Play
     /// <summary>Start a round as the flow does: battleStart (the ship flies in for 1 s), then battle.</summary>
     static void Battle()
     {
-        if (EM.boss == null) // until the Enemies part brings the Boss: a bare target on the boss layer
-        {
-            EM.boss = new GameObject("Boss") { layer = 6 };
-            EM.boss.transform.position = new Vector3(0, 3, 0);
-            EM.boss.AddComponent<CircleCollider2D>().radius = 1f;
-        }
-        Frames(2);
+        Menu();
         PM.gameState.Value = State.battleStart;
         Frames(65);
         PM.gameState.Value = State.battle;
@@ -32,7 +26,7 @@ public class PlayerTests : Play
     [Fact]
     public void ShipFliesInThenMovesAndStaysOnScreen()
     {
-        Frames(2);
+        Menu();
         Assert.True(Ship.position.y < -5); // parked below the screen
         PM.gameState.Value = State.battleStart;
         Frames(65);

@@ -10,8 +10,7 @@ using State = PlayerManager.GameState;
 public class SkillTests : Play
 {
     static ItemUnlockManager Unlocks => ItemUnlockManager.Instance;
-    static List<SkillData> Skills => SkillDatabaseSkills();
-    static List<SkillData> SkillDatabaseSkills() => Object.FindObjectOfType<SkillDatabase>().AllSkills.ToList();
+    static List<SkillData> Skills => Object.FindObjectOfType<SkillDatabase>().AllSkills.ToList();
     static string CardName(int i) => Find<TextMeshProUGUI>($"SkillCard{i}Name").text;
     static SkillType CardSkill(int i) => Skills.Single(s => s.skillName == CardName(i)).skillType;
     static bool Shown(int i) => GameObject.Find($"SkillCard{i}") != null;

@@ -613,7 +613,7 @@ public class InputRebinding : MonoBehaviour
         }
 
         rebind.WithCancelingThrough("<Keyboard>/escape")     // ESCでキャンセル
-            .WithCancelingThrough("<Gamepad>/start")         // StartボタンでもキャンセルOKにする
+            .WithCancelingThrough(currentScheme == GAMEPAD_SCHEME ? "<Gamepad>/start" : "<Keyboard>/escape") // StartボタンでもキャンセルOKにする
             .OnMatchWaitForAnother(0.1f)                     // 入力を少し待機して安定化（複数入力の誤検知防止）
             .OnComplete(op =>
             {
