@@ -360,7 +360,8 @@ namespace DG.Tweening
                         if (mode == Mode.Update) Call(e.callback);
                         continue;
                     }
-                    float local = Math.Min(to - e.start, e.tween.FullDuration);
+                    // past the child's end (same float sum as the Sequence's duration): its full length, so it completes
+                    float local = to >= e.start + e.tween.FullDuration ? e.tween.FullDuration : Math.Min(to - e.start, e.tween.FullDuration);
                     if (e.reached && e.tween.position == local) continue;
                     e.reached = true;
                     e.tween.Goto(local, mode);

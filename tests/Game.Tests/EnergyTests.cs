@@ -1,6 +1,7 @@
 // Issue 10: energy drops and pickups, the lane icons, power-up bars and charge gauge, and the boosts.
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using State = PlayerManager.GameState;
@@ -14,7 +15,7 @@ public class EnergyTests : Play
 
     static void Battle(Vector2 player)
     {
-        Frames(2);
+        Menu();                              // the title intro
         PM.gameState.Value = State.battle;
         PM.playerPosition.Value = player;
         Frames(1);
@@ -32,38 +33,57 @@ public class EnergyTests : Play
         return -1;
     }
 
+    const string Fire = "<Mouse>/leftButton";
+    static Transform Ship => GameObject.Find("Player").transform;
+
+    /// <summary>A round as the flow starts it: battleStart (the ship flies in to (0, -2), the attack lane), then battle.</summary>
+    static void Round()
+    {
+        Menu();
+        PM.gameState.Value = State.battleStart;
+        Frames(65);
+        PM.gameState.Value = State.battle;
+        Frames(1);
+    }
+
     [Fact]
     public void DropDriftsAndIsCollectedIntoTheLaneThePlayerIsIn()
     {
-        Battle(collectLane);
-        Assert.Equal(Lane.collectBoost, PM.optionType);
-        DropItemManager.Instance.CreateEnergyItem(new Vector2(3, -1), new Vector2(4, -1));
+        Round();
+        InputSystem.Press(Fire);                   // firing: no auto-collect
+        Frames(2);
+        Assert.Equal(Lane.attackBoost, PM.optionType);
+        DropItemManager.Instance.CreateEnergyItem(new Vector2(4, -1), new Vector2(4, -1));
         Frames(120);
         var item = Assert.Single(Items());
         Assert.Equal(4f, item.transform.position.x, 2);
         Assert.InRange(item.transform.position.y, -2.5f, -1.5f); // landed at y -1, then drifts down
         Assert.Equal(0, Pickups());
 
-        // the player flies close: it is drawn in and counts for the collect lane
-        PM.playerPosition.Value = new Vector2(4, item.transform.position.y - 1.4f);
-        Frames(1);
-        Assert.InRange(UntilPickup(30), 1, 30);
+        // the ship flies at it: within the collect distance it is drawn in and counts for the ship's lane
+        InputSystem.Press("<Keyboard>/d");
+        int frames = UntilPickup(60);
+        InputSystem.Release("<Keyboard>/d");
+        Assert.InRange(frames, 1, 60);
         Assert.Empty(Items());
-        Assert.Equal(1, PM.collectBonusCount.Value);
-        Assert.Equal(0, PM.ChargeBoostCount.Value + PM.AttackBoostCount.Value + PM.bulletBoostCount.Value);
+        Assert.Equal(1, PM.AttackBoostCount.Value);
+        Assert.Equal(0, PM.ChargeBoostCount.Value + PM.collectBonusCount.Value + PM.bulletBoostCount.Value);
 
-        // far away, auto-collect (not firing) draws it in; it counts for the lane the player is in then
-        PM.playerPosition.Value = energyLane;
+        // up into the top lane; far away, it is drawn in once the ship stops firing (auto-collect)
+        Press("<Keyboard>/w", 60);
+        Release("<Keyboard>/w");
+        Assert.Equal(Lane.energyBoost, PM.optionType);
         DropItemManager.Instance.CreateEnergyItem(new Vector2(-5, -3), new Vector2(-6, -3));
         Frames(30);
         Assert.Single(Items());
-        PM.itemKaisyu.Value = true;
-        Assert.InRange(UntilPickup(60), 1, 60);
+        InputSystem.Release(Fire);
+        Assert.InRange(UntilPickup(60), 10, 60);   // 0.15 s without firing, then 0.5 s
         Assert.Equal(1, PM.ChargeBoostCount.Value);
-        Assert.Equal(1, PM.collectBonusCount.Value);
+        Assert.Equal(1, PM.AttackBoostCount.Value);
 
         // items left when the battle ends vanish
-        PM.itemKaisyu.Value = false;
+        InputSystem.Press(Fire);
+        Frames(2);
         DropItemManager.Instance.CreateEnergyItem(new Vector2(-5, -3), new Vector2(-6, -3));
         Frames(2);
         PM.gameState.Value = State.battleEnd;
@@ -114,11 +134,10 @@ public class EnergyTests : Play
     }
 
     [Fact]
-    public void EveryHundredOfALaneBecomesItsBoost()
+    public void EveryHundredOfALaneBecomesItsBoostThatTheShotsShow()
     {
-        Battle(attackLane);
-        PM.AttackBoostCount.Value = 99;
-        PM.itemKaisyu.Value = true;
+        Round();
+        PM.AttackBoostCount.Value = 99;          // the ship idles: auto-collect draws the drop in
         DropItemManager.Instance.CreateEnergyItem(Vector2.zero, Vector2.one);
         Assert.InRange(UntilPickup(60), 1, 60);
         Frames(5);
@@ -127,22 +146,26 @@ public class EnergyTests : Play
         Assert.Equal(2, PM.damage.Value);                      // baseAttack 100 × 2 / 100
         Assert.Contains("Beep Low Pitch 20", log.ToString());  // the lane icon pulses
 
-        PM.playerPosition.Value = bulletLane;
+        Press("<Keyboard>/w", 20);               // up into the bullet lane
+        Release("<Keyboard>/w");
+        Assert.Equal(Lane.bulletBoost, PM.optionType);
         PM.bulletBoostCount.Value = 99;
         DropItemManager.Instance.CreateEnergyItem(Vector2.zero, Vector2.one);
         Assert.InRange(UntilPickup(60), 1, 60);
-        Frames(3);
+        Frames(5);
         Assert.Equal(2, PM.playerBulletCount.Value);
+        Press(Fire, 7);                          // two shots side by side now
+        var xs = Object.FindObjectsOfType<Bullet>().Select(b => b.transform.position.x - Ship.position.x).OrderBy(x => x).ToArray();
+        Assert.Equal(new[] { -0.25f, 0.25f }, xs.Select(x => (float)System.Math.Round(x, 2)));
 
-        // a collect boost draws items in from farther: 1.8 away is out of reach at 1.5, within 1.5 + 0.2 × 2
-        PM.itemKaisyu.Value = false;
-        PM.playerPosition.Value = collectLane;
-        var from = collectLane + new Vector2(1.8f, 0);
+        // a collect boost draws items in from farther (collectDistance 1.5 + 0.2 × boost): 1.8 away while firing
+        var from = (Vector2)Ship.position + new Vector2(1.8f, 0);
         DropItemManager.Instance.CreateEnergyItem(from, from);
         Assert.Equal(-1, UntilPickup(60));
         PM.collectBonusCount.Value = 250;
         Assert.InRange(UntilPickup(30), 1, 30);
         Assert.Equal(2, PM.boostCollectDistance.Value);
-        Assert.Equal(51, PM.collectBonusCount.Value); // 50 kept, then the pickup
+        Assert.Equal(50, PM.collectBonusCount.Value);
+        Release(Fire);
     }
 }

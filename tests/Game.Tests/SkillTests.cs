@@ -14,6 +14,7 @@ public class SkillTests : Play
     static string CardName(int i) => Find<TextMeshProUGUI>($"SkillCard{i}Name").text;
     static SkillType CardSkill(int i) => Skills.Single(s => s.skillName == CardName(i)).skillType;
     static bool Shown(int i) => GameObject.Find($"SkillCard{i}") != null;
+    static string Selected => EventSystem.current.currentSelectedGameObject?.name;
 
     /// <summary>Enters skillSelect and waits until the cards have slid in and their masks opened.</summary>
     static void EnterSkillSelect()
@@ -25,7 +26,7 @@ public class SkillTests : Play
     [Fact]
     public void SkillSelectShowsThreeCardsRerollAndClickPickLeadsToBattleStart()
     {
-        Frames(2);
+        Menu();
         Assert.False(Shown(0));
         EnterSkillSelect();
         var shown = Enumerable.Range(0, 3).Select(CardSkill).ToList();
@@ -61,24 +62,27 @@ public class SkillTests : Play
         Frames(200);
         Assert.Equal(State.battleStart, PM.gameState.Value);
         Assert.Null(GameObject.Find("SkillSelection"));
+        Assert.DoesNotContain(log.ToString().Split('\n'), l => l.Contains("Exception") &&
+            (l.Contains("SkillSelection") || l.Contains("ChoiceUIPanel") || l.Contains("SizeUpFadeTrail")));
     }
 
     [Fact]
     public void PadMovesAlongTheCardsAndSubmitPicksTheSelectedOne()
     {
-        Frames(2);
+        Menu();
         EnterSkillSelect();
         var second = CardSkill(1);
-        // the focus GamepadFocusManager.ForceRestore gives in the GamePad scheme: the first card's Select button
-        EventSystem.current.SetSelectedGameObject(GameObject.Find("SkillCard0Select"));
+        Press("<Gamepad>/dpad/right"); // connects the pad: GamePad scheme, GamepadFocusManager focuses the first card
+        Release("<Gamepad>/dpad/right", 2);
+        Assert.Equal("SkillCard0Select", Selected);
         Press("<Gamepad>/dpad/right");
         Release("<Gamepad>/dpad/right");
-        Assert.Equal("SkillCard1Select", EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal("SkillCard1Select", Selected);
         Press("<Gamepad>/buttonSouth");
         Release("<Gamepad>/buttonSouth");
         Assert.True(Unlocks.IsSkillUnlocked(second));
         Assert.Equal(1, PM.UnLockSkillCount.Value);
-        Assert.Null(EventSystem.current.currentSelectedGameObject);
+        Assert.Null(Selected);
         Frames(200);
         Assert.Equal(State.battleStart, PM.gameState.Value);
     }
@@ -86,7 +90,7 @@ public class SkillTests : Play
     [Fact]
     public void OnlyLockedSkillsAreDrawnAndRerollNeedsAFreeOne()
     {
-        Frames(2);
+        Menu();
         var left = new[] { SkillType.ShieldBreak, SkillType.PlayerSizeUp };
         foreach (var s in Skills.Where(s => !left.Contains(s.skillType))) Unlocks.Unlock(s.skillType);
         Assert.Equal(7, PM.UnLockSkillCount.Value);
@@ -103,7 +107,7 @@ public class SkillTests : Play
     [Fact]
     public void CardsIgnoreClicksUntilTheyHaveSlidIn()
     {
-        Frames(2);
+        Menu();
         PM.gameState.Value = State.skillSelect;
         Frames(5);
         Assert.True(Shown(0));
@@ -117,7 +121,7 @@ public class SkillTests : Play
     [Fact]
     public void LowerTiersAreDrawnMoreOften()
     {
-        Frames(2);
+        Menu();
         var seen = Skills.ToDictionary(s => s.skillType, s => 0);
         for (int n = 0; n < 150; n++)
         {
@@ -135,7 +139,7 @@ public class SkillTests : Play
     [Fact]
     public void SizeSkillsScaleThePlayerAndLockAllUndoesThem()
     {
-        Frames(2);
+        Menu();
         var player = GameObject.Find("Player").transform;
         var start = player.localScale;
         Unlocks.Unlock(SkillType.PlayerSizeUp); // what SkillSelectionManager does on a pick in skillSelect
