@@ -9,16 +9,44 @@ public static partial class Scene
     /// 12 player body, 14 crash (the OverDrive sweep). Enemy bullets take a layer no mask names, so only they test.</summary>
     public const int PlayerShotLayer = 8, ChaserShotLayer = 9, EnemyBulletLayer = 11, PlayerLayer = 12, CrashLayer = 14;
 
+    // a blank placeholder sprite on a child named name (or on go when given)
+    static SpriteRenderer BlankSprite(string name, Transform parent, GameObject go = null)
+    {
+        var sr = Add<SpriteRenderer>(go ?? New(name, parent));
+        sr.sprite = UnityEngine.Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+        sr.material = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+        return sr;
+    }
+
+    /// <summary>The OverDrive sweep (ODAction).</summary>
+    static void OverDrive()
+    {
+        // ----- OverDrive sweep: parked below the screen (its local origin); during OverDrive it rises under the player's x
+        // with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone) that shrinks as ODTimer drains -----
+        var odRoot = New("OverDrive");
+        odRoot.transform.position = new Vector3(0, -15, 0);
+        var od = New("ODAction", odRoot.transform);
+        od.layer = CrashLayer;
+        var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 16) });
+        var odPs = Add<ParticleSystem>(od);
+        var psMain = odPs.main; psMain.playOnAwake = false;
+        var rot = Add<ObjectRotRock>(od);
+        rot.enabled = false;
+        var odTrail = Add<TrailRenderer>(New("ODTrail", od.transform), new { time = 0.3f });
+        var odShield = New("ODShield", null, false);
+        BlankSprite("ODShieldSprite", odShield.transform);
+        Add<ODAction>(od, new
+        {
+            ps = odPs, objectRot = rot, shield = odShield, hitCollider = odBox, trails = new List<TrailRenderer> { odTrail },
+            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = new Vector2(3, 16),
+            openD = 0.3f, closeD = 0.3f, PSdistance = 3f, PsDistanceClose = 0.5f,
+            openEase = DG.Tweening.Ease.OutQuad, closeEase = DG.Tweening.Ease.InQuad,
+        });
+    }
+
     static partial void Player()
     {
-        // a blank placeholder sprite on a child named name (or on go when given)
-        SpriteRenderer Sprite(string name, Transform parent, GameObject go = null)
-        {
-            var sr = Add<SpriteRenderer>(go ?? New(name, parent));
-            sr.sprite = UnityEngine.Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-            sr.material = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
-            return sr;
-        }
+        OverDrive();
 
         // ----- bullet data: PM.bulletDatas[bulletDataCount].wait is the fire interval -----
         var normalShot = Asset<BulletData>("NormalShot", new { bulletType = PlayerManager.BulletType.Normal, wait = 0.1f, missileSpeed = 20f });
@@ -40,7 +68,7 @@ public static partial class Scene
             go.transform.eulerAngles = new Vector3(0, 0, 90);
             var unit = Add<Unit>(go);
             var box = Add<BoxCollider2D>(go, new { size = new Vector2(0.4f, 0.15f) });
-            Add<Bullet>(go, new { collider2d = box, bulletData = data, bulletElement = PlayerManager.SubBullet.Laser, sprite = Sprite(name + "Sprite", go.transform) });
+            Add<Bullet>(go, new { collider2d = box, bulletData = data, bulletElement = PlayerManager.SubBullet.Laser, sprite = BlankSprite(name + "Sprite", go.transform) });
             return unit;
         }
         Unit HomingShot(string name, int layer, Transform home = null)
@@ -50,7 +78,7 @@ public static partial class Scene
             var unit = Add<Unit>(go, home == null ? null : new { parent = home });
             var trail = Add<TrailRenderer>(go, new { time = 0.3f });
             Add<HormingBullet>(go, new { trail, hitColl = Add<CircleCollider2D>(go, new { radius = 0.15f }), bulletData = homingShot });
-            Sprite(name + "Sprite", go.transform);
+            BlankSprite(name + "Sprite", go.transform);
             return unit;
         }
         Unit EnemyShot(string name, float radius, float size)
@@ -60,7 +88,7 @@ public static partial class Scene
             go.transform.localScale = Vector3.one * size;
             var unit = Add<Unit>(go);
             var circle = Add<CircleCollider2D>(go, new { radius });
-            Add<EnemyBullet>(go, new { collider2d = circle, sprite = Sprite(name + "Sprite", go.transform), rotationSpeed = 360f, bulletData = enemyShot });
+            Add<EnemyBullet>(go, new { collider2d = circle, sprite = BlankSprite(name + "Sprite", go.transform), rotationSpeed = 360f, bulletData = enemyShot });
             return unit;
         }
         Unit Effect(string name)
@@ -97,30 +125,6 @@ public static partial class Scene
             UIButtonEffect = Add<Unit>(ui),
         });
 
-        // ----- OverDrive sweep: parked below the screen (its local origin); during OverDrive it rises under the player's x
-        // with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone) that shrinks as ODTimer drains -----
-        // It lives under the battle-only objects (BattleObject): its Start, which completes every tween outside battle
-        // ("at game end"), first runs when a battle begins
-        var odRoot = New("OverDrive", GameObject.Find("BattleField")?.transform);
-        odRoot.transform.position = new Vector3(0, -15, 0);
-        var od = New("ODAction", odRoot.transform);
-        od.layer = CrashLayer;
-        var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 16) });
-        var odPs = Add<ParticleSystem>(od);
-        var psMain = odPs.main; psMain.playOnAwake = false;
-        var rot = Add<ObjectRotRock>(od);
-        rot.enabled = false;
-        var odTrail = Add<TrailRenderer>(New("ODTrail", od.transform), new { time = 0.3f });
-        var odShield = New("ODShield", null, false);
-        Sprite("ODShieldSprite", odShield.transform);
-        Add<ODAction>(od, new
-        {
-            ps = odPs, objectRot = rot, shield = odShield, hitCollider = odBox, trails = new List<TrailRenderer> { odTrail },
-            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = new Vector2(3, 16),
-            openD = 0.3f, closeD = 0.3f, PSdistance = 3f, PsDistanceClose = 0.5f,
-            openEase = DG.Tweening.Ease.OutQuad, closeEase = DG.Tweening.Ease.InQuad,
-        });
-
         // ----- the player ship (layer 12 body), parked below the screen. Its controller starts disabled: its Awake enables it
         // at battleStart, and its Start then places the ship and flies it in. sliderSet (LimitTimerSliderSet) is set by the
         // Rounds part -----
@@ -131,7 +135,7 @@ public static partial class Scene
         var body = New("PlayerSprite", player.transform);
         Add<HitMaterialSetter>(body, new
         {
-            sprite = Sprite(null, body.transform, body),
+            sprite = BlankSprite(null, body.transform, body),
             hitEffect = new Material(Shader.Find("Sprites/Default")) { name = "PlayerHitFlash" },
         });
         ParticleSystem Jumming(string name)
@@ -155,7 +159,7 @@ public static partial class Scene
         {
             Rposition = new Vector2(1f, -0.3f), Lposition = new Vector2(-1f, -0.3f),
             secondR = new Vector2(0.25f, 0), secondL = new Vector2(-0.25f, 0),
-            distance = 2f, duration = 0.5f, startAngle = 90f, shotPos, sprite = Sprite("TaretSprite", turret.transform),
+            distance = 2f, duration = 0.5f, startAngle = 90f, shotPos, sprite = BlankSprite("TaretSprite", turret.transform),
         });
         Add<TarretOptionManager>(New("TarretOptionManager"), new { optionItem = turret.GetComponent<Unit>() });
     }

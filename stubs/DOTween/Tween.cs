@@ -155,7 +155,7 @@ namespace DG.Tweening
         public bool IsPlaying() => active && (parent != null ? parent.IsPlaying() : playing && !isComplete);
 
         /// <summary>Kills the tween (a tween inside a Sequence is ruled by its Sequence and is left alone).</summary>
-        public void Kill(bool complete = false)
+        internal void KillTween(bool complete)
         {
             if (!active || parent != null) return;
             if (complete) CompleteInternal();
@@ -480,6 +480,12 @@ namespace DG.Tweening
             foreach (var t in Roots()) if (!t.playing && !t.isComplete) { t.Play(); n++; }
             return n;
         }
+    }
+
+    /// <summary>DOTween's TweenExtensions.Kill: an extension, so a null tween is let be (DOTween only logs it).</summary>
+    public static class TweenExtensions
+    {
+        public static void Kill(this Tween t, bool complete = false) => t?.KillTween(complete);
     }
 
     public static class DOVirtual

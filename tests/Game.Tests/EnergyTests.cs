@@ -25,11 +25,22 @@ public class EnergyTests : Play
 
     int Pickups() => log.ToString().Split('\n').Count(l => l.Contains("SE SE/EnergySE2"));
 
+    static int[] Counters() => new[] { PM.AttackBoostCount.Value, PM.bulletBoostCount.Value, PM.collectBonusCount.Value, PM.ChargeBoostCount.Value };
+
+    /// <summary>What the pickup frame added to the attack, bullet, collect and charge counters (GameTimerSet also adds
+    /// one to the current lane each 0.4 s of battle, so counters are compared over that frame only).</summary>
+    int[] gain;
+
     /// <summary>Steps until a pickup sounds (at most n frames); returns the frames taken.</summary>
     int UntilPickup(int n)
     {
         int before = Pickups();
-        for (int i = 1; i <= n; i++) { Frames(1); if (Pickups() > before) return i; }
+        for (int i = 1; i <= n; i++)
+        {
+            var counters = Counters();
+            Frames(1);
+            if (Pickups() > before) { gain = Counters().Zip(counters, (a, b) => a - b).ToArray(); return i; }
+        }
         return -1;
     }
 
@@ -66,8 +77,7 @@ public class EnergyTests : Play
         InputSystem.Release("<Keyboard>/d");
         Assert.InRange(frames, 1, 60);
         Assert.Empty(Items());
-        Assert.Equal(1, PM.AttackBoostCount.Value);
-        Assert.Equal(0, PM.ChargeBoostCount.Value + PM.collectBonusCount.Value + PM.bulletBoostCount.Value);
+        Assert.Equal(new[] { 1, 0, 0, 0 }, gain);
 
         // up into the top lane; far away, it is drawn in once the ship stops firing (auto-collect)
         Press("<Keyboard>/w", 60);
@@ -78,8 +88,7 @@ public class EnergyTests : Play
         Assert.Single(Items());
         InputSystem.Release(Fire);
         Assert.InRange(UntilPickup(60), 10, 60);   // 0.15 s without firing, then 0.5 s
-        Assert.Equal(1, PM.ChargeBoostCount.Value);
-        Assert.Equal(1, PM.AttackBoostCount.Value);
+        Assert.Equal(new[] { 0, 0, 0, 1 }, gain);
 
         // items left when the battle ends vanish
         InputSystem.Press(Fire);
@@ -101,8 +110,9 @@ public class EnergyTests : Play
         Frames(30);
         Assert.Equal(1f, GameObject.Find("AttackLine").transform.localScale.y, 2);   // open
         Assert.Equal(0.25f, GameObject.Find("BulletLine").transform.localScale.y, 2); // closed
-        Assert.Equal(0.25f, Find<Image>("AttackLeft").fillAmount, 2);                 // 50 of 100 → half of 0.5
-        Assert.Equal(50f, Find<Slider>("AttackBar").value);
+        Assert.Equal(PM.AttackBoostCount.Value / 200f, Find<Image>("AttackLeft").fillAmount, 2); // 100 fills half
+        Assert.InRange(PM.AttackBoostCount.Value, 50, 52);
+        Assert.Equal(PM.AttackBoostCount.Value, Find<Slider>("AttackBar").value);
         Assert.Equal(20f, Find<Slider>("BulletBar").value);
         Assert.Equal(Color.white, Find<Image>("AttackIcon").color);
         Assert.NotEqual(Color.white, Find<Image>("BulletIcon").color);
@@ -123,7 +133,7 @@ public class EnergyTests : Play
         PM.itemKaisyu.Value = true;
         DropItemManager.Instance.CreateEnergyItem(Vector2.zero, Vector2.one);
         Assert.InRange(UntilPickup(60), 1, 60);
-        Assert.Equal(new[] { 51, 21, 1, 1 }, new[] { PM.AttackBoostCount.Value, PM.bulletBoostCount.Value, PM.collectBonusCount.Value, PM.ChargeBoostCount.Value });
+        Assert.Equal(new[] { 1, 1, 1, 1 }, gain);
 
         // charge 2.5 of 5: two segments full (each beeps once), the third half
         PM.ChaffChrge.Value = 2.5f;
@@ -142,7 +152,7 @@ public class EnergyTests : Play
         Assert.InRange(UntilPickup(60), 1, 60);
         Frames(5);
         Assert.Equal(1, PM.boostAttack.Value);
-        Assert.Equal(0, PM.AttackBoostCount.Value);
+        Assert.InRange(PM.AttackBoostCount.Value, 0, 2); // the rest is kept
         Assert.Equal(2, PM.damage.Value);                      // baseAttack 100 × 2 / 100
         Assert.Contains("Beep Low Pitch 20", log.ToString());  // the lane icon pulses
 

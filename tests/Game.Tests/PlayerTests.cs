@@ -8,14 +8,12 @@ public class PlayerTests : Play
     const string Fire = "<Mouse>/leftButton", Parry = "<Mouse>/rightButton";
     static Transform Ship => GameObject.Find("Player").transform;
 
-    /// <summary>Start a round as the flow does: battleStart (the ship flies in for 1 s), then battle.</summary>
+    /// <summary>Start a round as the flow does: battleStart (the ship flies in for 1 s), then battle after READY.</summary>
     static void Battle()
     {
         Menu();
         PM.gameState.Value = State.battleStart;
-        Frames(65);
-        PM.gameState.Value = State.battle;
-        Frames(1);
+        Ready();
     }
 
     static T[] Clones<T>(string name, bool active = true) where T : Component =>
@@ -35,7 +33,8 @@ public class PlayerTests : Play
 
         Press("<Keyboard>/d", 30);  // not in battle yet: no move
         Assert.Equal(0f, Ship.position.x);
-        PM.gameState.Value = State.battle;
+        Ready();
+        Assert.Equal(0f, Ship.position.x);
         Frames(30);                 // 8 units/s for 0.5 s
         Assert.Equal(4f, Ship.position.x, 1);
         InputSystem_Press(Parry);   // held Parry halves the speed
@@ -172,7 +171,7 @@ public class PlayerTests : Play
         Frames(20);
         Assert.Equal(-3f, od.position.x);  // rises under the player
         Assert.True(od.position.y > -15);
-        Assert.Equal(44f, od.GetComponent<BoxCollider2D>().size.y, 0);
+        Assert.InRange(od.GetComponent<BoxCollider2D>().size.y, 40f, 44f); // tall crash box, shrinking as ODTimer drains
 
         EndOverDrive();
         Assert.False(PM.OverDrive.Value);

@@ -125,7 +125,7 @@ public class SkillTests : Play
         var seen = Skills.ToDictionary(s => s.skillType, s => 0);
         for (int n = 0; n < 150; n++)
         {
-            PM.gameState.Value = State.battleStart;
+            PM.gameState.Value = State.battleEnd;   // the round before: the cards leave, then are drawn anew
             Frames(2);
             PM.gameState.Value = State.skillSelect;
             Frames(3);

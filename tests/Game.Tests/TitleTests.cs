@@ -102,9 +102,8 @@ public class TitleTests : Play
         PM.gameState.Value = State.battleStart;
         Frames(100);
         Assert.Equal(1f, vignette.intensity.value, 2);
-        PM.gameState.Value = State.battle;
         PM.damage.Value = 7;
-        Frames(2);
+        Ready();
         Assert.True(field.activeSelf);
         Assert.Equal("7", Find<TextMeshProUGUI>("HUDAttack").text);
         PM.gameState.Value = State.battleEnd;

@@ -13,8 +13,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -23,25 +21,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < until;
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     /// <summary>A running routine: a stack of nested enumerators stepped once a frame after Update.</summary>
@@ -90,7 +74,7 @@ namespace UnityEngine
                     case WaitForSeconds w: waitUntil = Time.time + w.seconds; return;
                     case Coroutine co: if (!co.done) { waitFor = co; return; } continue;
                     case IEnumerator nested: stack.Push(nested); continue;
-                    default: return; // null, WaitForEndOfFrame and others: the next frame
+                    default: return; // null and others: the next frame
                 }
             }
             Stop();

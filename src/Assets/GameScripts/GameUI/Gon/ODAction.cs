@@ -47,7 +47,7 @@ public class ODAction : MonoBehaviour
 
         //ゲーム終了時に再生中のすべてのtweenを停止
         this.ObserveEveryValueChanged(_ => playerManager.gameState.Value)
-                .Where(a => !(a == PlayerManager.GameState.battle))
+                .Where(a => a == PlayerManager.GameState.battleEnd)
                 .Subscribe(_ =>
                 {
                     DOTween.KillAll(true,this.gameObject);
