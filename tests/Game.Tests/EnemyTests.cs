@@ -50,8 +50,11 @@ public class EnemyTests : Play
         Assert.True(zako.transform.position.y < y - 0.3f); // straight move (the first wave's EnemyData.Move): down
 
         int drops = Object.FindObjectsOfType<EnergyItem>().Length;
-        PlayerShotAt(zako.transform.position);
-        Frames(3);
+        for (int i = 0; i < 5 && PM.userData.gekitui == 0; i++) // its body's health: one to a few shots
+        {
+            PlayerShotAt(zako.transform.position);
+            Frames(3);
+        }
         Assert.Equal(1, PM.userData.gekitui);
         Assert.Contains("SE SE/AddENEMY_DEAD_CUSTUM2mp3", log.ToString());
         Assert.True(Object.FindObjectsOfType<EnergyItem>().Length > drops);

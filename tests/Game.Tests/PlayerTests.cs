@@ -75,7 +75,7 @@ public class PlayerTests : Play
         PM.inpactAttack.Value = true;   // impact attack: homing shots, optionBulletCount each, at twice the rate
         Press(Fire, 8);
         Assert.Equal(2, Count("SE SE/Laiser"));
-        Assert.Equal(4, Clones<HormingBullet>("HomingBullet").Count(h => Vector2.Distance(h.transform.position, Ship.position) < 1.5f));
+        Assert.Equal(4, Clones<HormingBullet>("HomingBullet").Count(h => Vector2.Distance(h.transform.position, Ship.position) < 0.9f)); // inside the impact's ring (1.5)
         Release(Fire);
     }
 
