@@ -10,15 +10,6 @@ public class EnemyTests : Play
     static EnemyBullet[] Shots() => Object.FindObjectsOfType<EnemyBullet>();
     static GameObject Boss => GameObject.Find("Boss");
 
-    /// <summary>READY skipped: battleStart (boss intro), then battle.</summary>
-    static void StartBattle()
-    {
-        Menu();
-        PM.gameState.Value = State.battleStart;
-        Frames(100);
-        PM.gameState.Value = State.battle;
-        Frames(1);
-    }
 
     /// <summary>A player shot where the player's guns put one (BulletManager.NormalBullet), aimed up at pos.</summary>
     static void PlayerShotAt(Vector2 pos) => BulletManager.Instance.NormalBullet(pos + Vector2.down * 0.3f, 90);
@@ -28,7 +19,7 @@ public class EnemyTests : Play
     {
         Frames(2);
         EM.hp = 1;
-        StartBattle();
+        Battle();
         Assert.Empty(Zakos());
         Frames(60 * 3 + 45); // enemyWaveCreateWait, then the fade-in
         var zako = Zakos().OrderBy(z => z.transform.position.y).First(); // the first one spawned
@@ -104,7 +95,7 @@ public class EnemyTests : Play
     [Fact]
     public void StunEndRefillsTheShieldAndClearsTheDamage()
     {
-        StartBattle();
+        Battle();
         EM.shield.Value = 0;
         EM.toatalDamage.Value = 120;
         Frames(2);
@@ -118,7 +109,7 @@ public class EnemyTests : Play
     [Fact]
     public void CounterSkillFiresOptionBulletCountChaserShotsOnTheChaserLayer()
     {
-        StartBattle();
+        Battle();
         ItemUnlockManager.Instance.Unlock(SkillType.PlayerCounter); // the skill pick
         Frames(2);
         PM.playerHit.Value = true;

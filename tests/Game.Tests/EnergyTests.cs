@@ -47,20 +47,11 @@ public class EnergyTests : Play
     const string Fire = "<Mouse>/leftButton";
     static Transform Ship => GameObject.Find("Player").transform;
 
-    /// <summary>A round as the flow starts it: battleStart (the ship flies in to (0, -2), the attack lane), then battle.</summary>
-    static void Round()
-    {
-        Menu();
-        PM.gameState.Value = State.battleStart;
-        Frames(65);
-        PM.gameState.Value = State.battle;
-        Frames(1);
-    }
 
     [Fact]
     public void DropDriftsAndIsCollectedIntoTheLaneThePlayerIsIn()
     {
-        Round();
+        Battle();
         InputSystem.Press(Fire);                   // firing: no auto-collect
         Frames(2);
         Assert.Equal(Lane.attackBoost, PM.optionType);
@@ -146,7 +137,7 @@ public class EnergyTests : Play
     [Fact]
     public void EveryHundredOfALaneBecomesItsBoostThatTheShotsShow()
     {
-        Round();
+        Battle();
         PM.AttackBoostCount.Value = 99;          // the ship idles: auto-collect draws the drop in
         DropItemManager.Instance.CreateEnergyItem(Vector2.zero, Vector2.one);
         Assert.InRange(UntilPickup(60), 1, 60);

@@ -29,6 +29,8 @@ public abstract class Play : IDisposable
     /// <summary>Lets READY play after battleStart: the banner's GameStarter sets battle when it closes, and GameTimerSet
     /// sets gameSpeed 1 at the end of the next frame.</summary>
     protected static void Ready() { for (int i = 0; i < 600 && PM.gameState.Value != PlayerManager.GameState.battle; i++) Engine.Step(); Engine.Step(); }
+    /// <summary>Starts a round as the flow does: battleStart (the ship flies in, the boss drops in), then battle after READY.</summary>
+    protected static void Battle() { Menu(); PM.gameState.Value = PlayerManager.GameState.battleStart; Ready(); }
     protected static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
     protected static void Press(string path, int frames = 1) { InputSystem.Press(path); Frames(frames); }
     protected static void Release(string path, int frames = 1) { InputSystem.Release(path); Frames(frames); }

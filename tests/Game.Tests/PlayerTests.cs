@@ -8,14 +8,6 @@ public class PlayerTests : Play
     const string Fire = "<Mouse>/leftButton", Parry = "<Mouse>/rightButton";
     static Transform Ship => GameObject.Find("Player").transform;
 
-    /// <summary>Start a round as the flow does: battleStart (the ship flies in for 1 s), then battle after READY.</summary>
-    static void Battle()
-    {
-        Menu();
-        PM.gameState.Value = State.battleStart;
-        Ready();
-    }
-
     static T[] Clones<T>(string name, bool active = true) where T : Component =>
         Object.FindObjectsOfType<T>(true).Where(c => c.name == name + "(Clone)" && (!active || c.gameObject.activeInHierarchy)).ToArray();
 
