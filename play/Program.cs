@@ -1,12 +1,15 @@
 // The start: builds the game's scene and runs its frames as a run file says (see README.md).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
 public static class Program
@@ -46,6 +49,12 @@ public static class Program
                 if (verb == "press") InputSystem.Press(arg);
                 else if (verb == "release") InputSystem.Release(arg);
                 else if (verb == "click") Click(arg);
+                else if (verb == "move")
+                {
+                    var xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+                    InputSystem.SetMousePosition(new Vector2(xy[0], xy[1]));
+                }
+                else if (verb == "unplug") InputSystem.RemoveDevice(InputSystem.devices.LastOrDefault(d => $"<{d.GetType().Name}>" == arg));
             }
             Engine.Step();
             if (now.Any(c => c.verb == "dump")) Console.Out.Write(Dump());
@@ -75,6 +84,7 @@ public static class Program
             var seen = new List<string>();
             foreach (var c in t.GetComponents<Component>())
             {
+                int shown = seen.Count;
                 switch (c)
                 {
                     case TMP_Text text: seen.Add($"text \"{text.text?.Replace("\n", "\\n")}\" a={text.alpha:F2}"); break;
@@ -88,9 +98,14 @@ public static class Program
                     case Rigidbody2D rb: seen.Add($"body drag={rb.drag:F2}"); break;
                     case Joint2D j: seen.Add($"{j.GetType().Name} {(j.enabled ? "on" : "off")}"); break;
                     case PlayerManager pm: seen.Add($"state {pm.gameState.Value}"); break;
+                    case Volume v when v.profile != null && v.profile.TryGet(out DepthOfField dof): seen.Add($"dof focus={dof.focusDistance.value:F2}"); break;
                 }
+                // a disabled component shows nothing of itself
+                if (seen.Count > shown && (c is Behaviour { enabled: false } || c is Renderer { enabled: false })) seen[shown] = seen[shown].Split(' ')[0] + " off";
             }
             sb.Append(new string(' ', depth * 2)).Append(t.gameObject.name).Append($" ({p.x:F1}, {p.y:F1})");
+            var scale = $"({t.localScale.x:F2}, {t.localScale.y:F2}, {t.localScale.z:F2})";
+            if (scale != "(1.00, 1.00, 1.00)") sb.Append(" scale ").Append(scale);
             if (seen.Count > 0) sb.Append(" ").Append(string.Join(", ", seen));
             sb.Append('\n');
             foreach (Transform ch in t) Walk(ch, depth + 1);

@@ -21,10 +21,11 @@ public static partial class Scene
     /// <summary>The OverDrive sweep (ODAction).</summary>
     static void OverDrive()
     {
-        // ----- OverDrive sweep: parked below the screen (its local origin); during OverDrive it rises under the player's x
-        // with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone) that shrinks as ODTimer drains -----
+        // ----- OverDrive sweep: parked below the screen (its local origin), its 3x16 box out of the Zakos' reach (down to y -7.9);
+        // during OverDrive it rises under the player's x with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone)
+        // that shrinks as ODTimer drains -----
         var odRoot = New("OverDrive");
-        odRoot.transform.position = new Vector3(0, -15, 0);
+        odRoot.transform.position = new Vector3(0, -25, 0);
         var od = New("ODAction", odRoot.transform);
         od.layer = CrashLayer;
         var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 16) });

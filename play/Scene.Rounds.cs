@@ -56,10 +56,10 @@ public static partial class Scene
             wait = 0.3f, angle = -8f, height = 220f, ease = Ease.OutQuart,
         });
 
-        // Pause panel: faded in while PM.GamePause.
+        // Pause panel: faded in while PM.GamePause; held keys drive it, so its texts let the pointer through to the title menu.
         var pauseCanvas = Canvas("PauseCanvas");
         var pausePanel = NewUI("PausePanel", pauseCanvas, 0, -140, 700, 300);
-        var pauseGroup = Add<CanvasGroup>(pausePanel, new { alpha = 0f });
+        var pauseGroup = Add<CanvasGroup>(pausePanel, new { alpha = 0f, blocksRaycasts = false });
         RoundText(NewUI("PauseTitle", pausePanel.transform, 0, 80, 600, 80), "PAUSE");
         RoundText(NewUI("PauseGuide", pausePanel.transform, 0, -40, 680, 120), "hold → RESUME\nhold ← RESTART / ↑ CONFIG / ↓ TITLE");
         Add<GamePauseUI>(pauseCanvas.gameObject, new { canvas = pauseGroup, rect = (RectTransform)pausePanel.transform, duration = 1f, ease = Ease.OutQuart });

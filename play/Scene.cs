@@ -119,6 +119,7 @@ public static partial class Scene
             .With("Down", "<Keyboard>/s", "Keyboard&Mouse").With("Right", "<Keyboard>/d", "Keyboard&Mouse");
         move.ChangeBinding(0).WithGroup("Keyboard&Mouse");
         move.AddBinding("<Gamepad>/leftStick").WithGroup("GamePad");
+        move.AddBinding("<Gamepad>/dpad").WithGroup("GamePad");
         map.AddAction("Fire").AddBinding("<Mouse>/leftButton").WithGroup("Keyboard&Mouse");
         map.FindAction("Fire").AddBinding("<Gamepad>/buttonSouth").WithGroup("GamePad");
         map.AddAction("Parry").AddBinding("<Mouse>/rightButton").WithGroup("Keyboard&Mouse");

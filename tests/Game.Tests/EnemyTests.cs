@@ -54,6 +54,18 @@ public class EnemyTests : Play
     }
 
     [Fact]
+    public void ZakoAtTheBottomIsNotHitByTheParkedOverDriveSweep()
+    {
+        Battle();
+        Frames(60 * 3 + 45);
+        var zako = Zakos().First();
+        zako.transform.position = new Vector3(0, -6.6f, 0); // low, above where the sweep waits
+        Frames(10);
+        Assert.Equal(0, PM.userData.gekitui);
+        Assert.True(zako.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void BossIntroFiresStunsBurstsAndEndsTheRoundAtZeroHp()
     {
         Menu();

@@ -41,6 +41,15 @@ public class PlayerTests : Play
         Release("<Keyboard>/w");
     }
 
+    [Fact]
+    public void PadDpadMovesTheShip()
+    {
+        Battle();
+        Press("<Gamepad>/dpad/right", 30);
+        Assert.Equal(4f, Ship.position.x, 1);
+        Release("<Gamepad>/dpad/right");
+    }
+
     static void InputSystem_Press(string path) => UnityEngine.InputSystem.InputSystem.Press(path);
     static void InputSystem_Release(string path) => UnityEngine.InputSystem.InputSystem.Release(path);
 
@@ -162,7 +171,7 @@ public class PlayerTests : Play
         Assert.True(od.GetComponent<ObjectRotRock>().enabled);
         Frames(20);
         Assert.Equal(-3f, od.position.x);  // rises under the player
-        Assert.True(od.position.y > -15);
+        Assert.True(od.position.y > -25);
         Assert.InRange(od.GetComponent<BoxCollider2D>().size.y, 40f, 44f); // tall crash box, shrinking as ODTimer drains
 
         EndOverDrive();
@@ -170,7 +179,7 @@ public class PlayerTests : Play
         Frames(30);
         Assert.False(shield.activeSelf);
         Assert.False(od.GetComponent<ObjectRotRock>().enabled);
-        Assert.Equal(new Vector3(0, -15, 0), od.position); // back at its origin below the screen
+        Assert.Equal(new Vector3(0, -25, 0), od.position); // back at its origin below the screen
     }
 
     [Fact]
