@@ -32,12 +32,6 @@ namespace KanKikuchi.AudioManager
         protected readonly List<PlayingAudio> playing = new List<PlayingAudio>();
         Action tick;
 
-        /// <summary>What plays now (started or waiting out its delay).</summary>
-        public IReadOnlyList<PlayingAudio> Playing => playing;
-
-        /// <summary>The paths of what plays now.</summary>
-        public List<string> GetCurrentAudioNames() => playing.ConvertAll(p => p.path);
-
         protected override void Init()
         {
             base.Init();

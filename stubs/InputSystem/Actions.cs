@@ -8,7 +8,6 @@ using UnityEngine.InputSystem.Utilities;
 namespace UnityEngine.InputSystem
 {
     public enum InputActionType { Value, Button, PassThrough }
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public struct InputBinding
     {
@@ -27,10 +26,9 @@ namespace UnityEngine.InputSystem
         public override string ToString() => $"{name}:{effectivePath} [{groups}]";
     }
 
-    /// <summary>A control scheme of an asset; its devices are the ones given with WithRequiredDevice, else the devices its bindings name.</summary>
+    /// <summary>A control scheme of an asset; its devices are the ones its bindings name.</summary>
     public struct InputControlScheme
     {
-        internal List<string> m_Devices;
         public string name { get; internal set; }
         public string bindingGroup { get; internal set; }
     }
@@ -41,8 +39,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputControlScheme> m_Schemes = new List<InputControlScheme>();
         internal string m_MaskGroup;                 // set by PlayerInput: the current scheme's binding group
         internal List<InputDevice> m_MaskDevices;    // set by PlayerInput: the paired devices (null = all)
-
-        public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(m_Schemes.ToArray());
 
         public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
@@ -75,8 +71,6 @@ namespace UnityEngine.InputSystem
 
         internal bool Supports(InputControlScheme scheme, InputDevice device)
         {
-            if (scheme.m_Devices?.Count > 0)
-                return scheme.m_Devices.Any(p => InputControlPath.Split(p, out var layout, out _) && device.IsLayout(layout));
             return m_Maps.SelectMany(m => m.m_Actions).SelectMany(a => a.m_Bindings)
                 .Any(b => b.InGroup(scheme.bindingGroup) && InputControlPath.Split(b.effectivePath, out var layout, out _) && device.IsLayout(layout));
         }
@@ -115,8 +109,7 @@ namespace UnityEngine.InputSystem
         Vector2 m_Vector;           // value of the strongest bound control (zero for a button)
         float m_Magnitude;          // its actuation (1 for a pressed button)
         bool m_Pressed;             // actuation at or past the press point
-        int m_PressUpdate = -1, m_ReleaseUpdate = -1, m_PerformUpdate = -1;
-        InputActionPhase m_Phase = InputActionPhase.Disabled;
+        int m_PressUpdate = -1;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
@@ -131,12 +124,10 @@ namespace UnityEngine.InputSystem
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         public bool enabled { get; private set; }
 
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> performed;
 
         public bool IsPressed() => enabled && m_Pressed;
         public bool WasPressedThisFrame() => enabled && m_PressUpdate == InputSystem.s_UpdateCount;
-        public bool WasReleasedThisFrame() => enabled && m_ReleaseUpdate == InputSystem.s_UpdateCount;
-        public bool triggered => enabled && m_PerformUpdate == InputSystem.s_UpdateCount;
 
         public TValue ReadValue<TValue>() where TValue : struct
         {
@@ -149,7 +140,6 @@ namespace UnityEngine.InputSystem
         {
             if (enabled) return;
             enabled = true;
-            m_Phase = InputActionPhase.Waiting;
             InputSystem.s_EnabledActions.Add(this);
             // A button action does not fire for a control already held when it is enabled;
             // a value action picks up the current value in the next update (as the initial state check does).
@@ -159,69 +149,42 @@ namespace UnityEngine.InputSystem
         public void Disable()
         {
             if (!enabled) return;
-            var inProgress = InProgress;
             InputSystem.s_EnabledActions.Remove(this);
-            if (inProgress) Fire(InputActionPhase.Canceled, canceled);
             ResetState();
         }
 
         internal void ResetState()
         {
             enabled = false;
-            m_Phase = InputActionPhase.Disabled;
             m_Vector = Vector2.zero;
             m_Magnitude = 0f;
             m_Pressed = false;
         }
 
         const float PressPoint = 0.5f;
-        bool InProgress => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
 
-        /// <summary>One pass of the input update: reads the bound controls and fires the callbacks the change causes.</summary>
+        /// <summary>One pass of the input update: reads the bound controls and fires performed where the change calls for it
+        /// (a button pressed, a value changed while actuated, any change of a pass-through).</summary>
         internal void Tick(int update)
         {
             Read(out var vector, out var magnitude);
             bool changed = vector != m_Vector || magnitude != m_Magnitude;
             bool wasPressed = m_Pressed;
-            float wasMagnitude = m_Magnitude;
             m_Vector = vector; m_Magnitude = magnitude; m_Pressed = magnitude >= PressPoint;
             if (m_Pressed && !wasPressed) m_PressUpdate = update;
-            if (!m_Pressed && wasPressed) m_ReleaseUpdate = update;
 
-            switch (type)
+            bool perform = type == InputActionType.Button ? m_Pressed && !wasPressed
+                         : type == InputActionType.Value ? changed && magnitude > 0
+                         : changed;
+            if (perform && performed != null)
             {
-                case InputActionType.Button:
-                    if (m_Pressed && !wasPressed) { if (Fire(InputActionPhase.Started, started)) Fire(InputActionPhase.Performed, performed); }
-                    else if (!m_Pressed && wasPressed && InProgress) Fire(InputActionPhase.Canceled, canceled);
-                    break;
-                case InputActionType.Value:
-                    if (!changed) break;
-                    if (magnitude > 0 && wasMagnitude == 0) { if (Fire(InputActionPhase.Started, started)) Fire(InputActionPhase.Performed, performed); }
-                    else if (magnitude > 0) Fire(InputActionPhase.Performed, performed);
-                    else if (InProgress) Fire(InputActionPhase.Canceled, canceled);
-                    break;
-                case InputActionType.PassThrough:
-                    if (changed) Fire(InputActionPhase.Performed, performed);
-                    break;
-            }
-        }
-
-        // Runs the callbacks of a phase; Unity logs exceptions from callbacks and goes on. False if a callback disabled the action.
-        bool Fire(InputActionPhase phase, Action<CallbackContext> handlers)
-        {
-            m_Phase = phase;
-            if (phase == InputActionPhase.Performed) m_PerformUpdate = InputSystem.s_UpdateCount;
-            if (handlers != null)
-            {
-                var ctx = new CallbackContext(this, phase);
-                foreach (Action<CallbackContext> h in handlers.GetInvocationList())
+                // Unity logs exceptions from callbacks and goes on.
+                foreach (Action<CallbackContext> h in performed.GetInvocationList())
                 {
-                    try { h(ctx); }
+                    try { h(new CallbackContext()); }
                     catch (Exception e) { Debug.LogException(e); }
                 }
             }
-            if (phase == InputActionPhase.Canceled && enabled) m_Phase = InputActionPhase.Waiting;
-            return enabled;
         }
 
         /// <summary>The strongest of the bindings allowed by the asset's scheme and paired devices (override path first).</summary>
@@ -280,17 +243,10 @@ namespace UnityEngine.InputSystem
 
         public override string ToString() => m_Map != null ? m_Map.name + "/" + name : name;
 
+        /// <summary>What a callback gets: the stand-in fires performed only.</summary>
         public struct CallbackContext
         {
-            readonly InputAction m_Action;
-            readonly InputActionPhase m_Phase;
-            internal CallbackContext(InputAction action, InputActionPhase phase) { m_Action = action; m_Phase = phase; }
-            public InputAction action => m_Action;
-            public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
-            public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public TValue ReadValue<TValue>() where TValue : struct => m_Action.ReadValue<TValue>();
+            public bool performed => true;
         }
     }
 
@@ -325,11 +281,10 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        public static ControlSchemeSyntax AddControlScheme(this InputActionAsset asset, string name)
+        public static void AddControlScheme(this InputActionAsset asset, string name)
         {
             if (asset.FindScheme(name) >= 0) throw new InvalidOperationException($"Asset already has a control scheme '{name}'");
-            asset.m_Schemes.Add(new InputControlScheme { name = name, bindingGroup = name, m_Devices = new List<string>() });
-            return new ControlSchemeSyntax(asset.m_Schemes[asset.m_Schemes.Count - 1]);
+            asset.m_Schemes.Add(new InputControlScheme { name = name, bindingGroup = name });
         }
 
         public static BindingSyntax AddBinding(this InputAction action, string path)
@@ -390,18 +345,6 @@ namespace UnityEngine.InputSystem
                 int at = m_Index + 1;
                 while (at < m_Action.m_Bindings.Count && m_Action.m_Bindings[at].isPartOfComposite) at++;
                 m_Action.m_Bindings.Insert(at, new InputBinding { name = name, path = binding, groups = groups, isPartOfComposite = true });
-                return this;
-            }
-        }
-
-        public readonly struct ControlSchemeSyntax
-        {
-            readonly InputControlScheme m_Scheme;
-            internal ControlSchemeSyntax(InputControlScheme scheme) { m_Scheme = scheme; }
-            /// <summary>Names a device the scheme uses, e.g. "&lt;Keyboard&gt;" (without any, the devices its bindings name).</summary>
-            public ControlSchemeSyntax WithRequiredDevice(string controlPath)
-            {
-                m_Scheme.m_Devices.Add(controlPath);
                 return this;
             }
         }

@@ -182,12 +182,11 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl
     {
-        internal bool down, downSeen, upSeen;   // live state, and press/release seen since the last input update
-        internal int pressUpdate = -1, releaseUpdate = -1;
+        internal bool down, downSeen;   // live state, and a press seen since the last input update
+        internal int pressUpdate = -1;
         public ButtonControl(InputDevice device, string localPath) : base(device, localPath) { }
         public bool isPressed => down;
         public bool wasPressedThisFrame => pressUpdate == InputSystem.s_UpdateCount;
-        public bool wasReleasedThisFrame => releaseUpdate == InputSystem.s_UpdateCount;
         // In the first pass of an update a press that was already released again (a tap) still counts.
         internal override float Magnitude() => down || (InputSystem.s_TapPass && downSeen) ? 1f : 0f;
     }

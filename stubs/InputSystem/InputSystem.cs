@@ -50,7 +50,6 @@ namespace UnityEngine.InputSystem
             var b = Button(controlPath, false);
             if (b == null || !b.down) return;
             b.down = false;
-            b.upSeen = true;
         }
 
         /// <summary>Moves the mouse pointer to a screen position in pixels (origin bottom-left).</summary>
@@ -135,10 +134,7 @@ namespace UnityEngine.InputSystem
             var pressed = new List<ButtonControl>();
             foreach (var d in s_Devices)
                 foreach (var b in d.buttons)
-                {
                     if (b.downSeen) { b.pressUpdate = s_UpdateCount; pressed.Add(b); }
-                    if (b.upSeen) b.releaseUpdate = s_UpdateCount;
-                }
 
             foreach (var device in pressed.Select(b => b.device).Distinct().ToList())
                 foreach (var p in PlayerInput.s_Active.ToArray()) p.OnDeviceUsed(device);
@@ -156,7 +152,7 @@ namespace UnityEngine.InputSystem
             }
             s_TapPass = false;
             foreach (var d in s_Devices)
-                foreach (var b in d.buttons) b.downSeen = b.upSeen = false;
+                foreach (var b in d.buttons) b.downSeen = false;
         }
 
         /// <summary>Scene teardown: all buttons up, keyboard and mouse only, no callbacks, actions and rebinds dropped.</summary>

@@ -8,8 +8,8 @@ namespace UnityEngine.InputSystem.UI
     /// Each frame (Process, called by the EventSystem): the submit action pressed sends Submit to the selected object;
     /// otherwise the move action sends Move to it (up/down/left/right, the dominant axis), once on the press, then
     /// again after 0.5 s and every 0.1 s while held. Selectables move the selection along their navigation.
-    /// Actions not assigned are the defaults: move = WASD, arrows, d-pad, left stick; submit = Enter, Space,
-    /// buttonSouth; point = mouse position. The module enables its actions while it is enabled.
+    /// Its actions are the defaults: move = WASD, arrows, d-pad, left stick; submit = Enter, Space,
+    /// buttonSouth; point (unless assigned) = mouse position. The module enables its actions while it is enabled.
     /// </summary>
     public class InputSystemUIInputModule : BaseInputModule
     {
@@ -23,8 +23,6 @@ namespace UnityEngine.InputSystem.UI
         int m_ProcessedFrame = -1;
 
         public InputActionReference point { get { Defaults(); return m_Point; } set => m_Point = value; }
-        public InputActionReference move { get { Defaults(); return m_Move; } set => m_Move = value; }
-        public InputActionReference submit { get { Defaults(); return m_Submit; } set => m_Submit = value; }
 
         void Defaults()
         {

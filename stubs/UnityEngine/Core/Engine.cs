@@ -37,6 +37,7 @@ namespace UnityEngine
         public static void Load(Action build)
         {
             loading = true;
+            Time.levelLoadTime = Time.time;
             try { build(); }
             finally { loading = false; }
             foreach (var c in components.ToArray()) if (!c.destroyed && c.gameObject.activeInHierarchy) Activate(c);
@@ -213,10 +214,10 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime => deltaTime;
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float timeSinceLevelLoad => time;
+        internal static float levelLoadTime;   // Time.time when the scene was last loaded
+        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static int frameCount => Engine.frameCount;
 
         internal static void Advance()

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => name;
         public override bool Equals(object o) => o is Object other ? this == other : o is null && !this;
         public override int GetHashCode() => id;
@@ -83,7 +82,6 @@ namespace UnityEngine
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => activeSelfValue && (transformRef.parent is null || transformRef.parent.gameObject.activeInHierarchy) && !destroyed;
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {

@@ -9,13 +9,8 @@ namespace UnityEngine
     public sealed class Rigidbody2D : Component
     {
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public Vector2 velocity { get; set; }
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float gravityScale { get; set; } = 1f;
         public RigidbodyType2D bodyType { get; set; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        public bool simulated { get; set; } = true;
     }
 
     public class Joint2D : Behaviour
@@ -26,7 +21,6 @@ namespace UnityEngine
     public class AnchoredJoint2D : Joint2D
     {
         public Vector2 anchor { get; set; }
-        public Vector2 connectedAnchor { get; set; }
     }
 
     [Serializable]
@@ -46,6 +40,5 @@ namespace UnityEngine
     {
         public float distance { get; set; } = 1f;
         public float frequency { get; set; } = 1f;
-        public float dampingRatio { get; set; }
     }
 }

@@ -2,8 +2,8 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// A camera looking along its transform's forward axis (+z with no rotation). Orthographic by default with
-    /// size 5 (half the view height in world units); a perspective camera uses fieldOfView (vertical, degrees).
+    /// A camera looking along its transform's forward axis (+z with no rotation), orthographic with
+    /// size 5 (half the view height in world units) by default.
     /// The view is the screen (Screen.width x Screen.height, 1280x800) or the target texture when one is set.
     /// Viewport z and world distance along forward are the same, as in Unity. Transform scale is ignored.
     /// </summary>
@@ -11,11 +11,8 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; } = Color.black;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -32,12 +29,9 @@ namespace UnityEngine
             }
         }
 
-        // half the view height at the given distance in front of the camera
-        float HalfHeight(float distance) => orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
-            float hh = HalfHeight(position.z), hw = hh * aspect;
+            float hh = orthographicSize, hw = hh * aspect;
             var local = new Vector3((position.x * 2f - 1f) * hw, (position.y * 2f - 1f) * hh, position.z);
             return transform.position + transform.rotation * local;
         }
@@ -45,15 +39,9 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float hh = HalfHeight(local.z), hw = hh * aspect;
+            float hh = orthographicSize, hw = hh * aspect;
             if (hh == 0f) return new Vector3(0.5f, 0.5f, local.z);
             return new Vector3(local.x / (2f * hw) + 0.5f, local.y / (2f * hh) + 0.5f, local.z);
         }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        public Vector3 ScreenToViewportPoint(Vector3 position) =>
-            new Vector3(pixelWidth == 0 ? 0 : position.x / pixelWidth, pixelHeight == 0 ? 0 : position.y / pixelHeight, position.z);
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
     }
 }

@@ -25,10 +25,10 @@ namespace UnityEngine.UI
     /// Horizontal/Vertical/Automatic go to the nearest other active, interactable, navigable Selectable in that
     /// direction by screen position.
     /// </summary>
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler
     {
         bool interactableValue = true;
-        bool isPointerInside, isPointerDown, hasSelection;
+        bool isPointerDown;
 
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
 
@@ -48,7 +48,6 @@ namespace UnityEngine.UI
         /// <summary>interactable, and no enabled parent CanvasGroup forbids interaction.</summary>
         public virtual bool IsInteractable() => interactableValue && CanvasGroup.Allows(transform, g => g.interactable);
 
-        protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
         protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
 
         public virtual void Select()
@@ -114,10 +113,6 @@ namespace UnityEngine.UI
         {
             if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
         }
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
-        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
     }
 
     /// <summary>Invokes onClick on a left click or a submit, when active and interactable.</summary>
@@ -142,7 +137,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// A horizontal left-to-right slider: value clamped to minValue..maxValue (rounded when wholeNumbers);
+    /// A horizontal left-to-right slider: value clamped to minValue..maxValue;
     /// onValueChanged fires on each change. Left/right moves step the value unless navigation leads elsewhere.
     /// </summary>
     public class Slider : Selectable
@@ -151,13 +146,11 @@ namespace UnityEngine.UI
 
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
         float minimum, maximum = 1f, current;
-        bool whole;
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public float minValue { get => minimum; set { if (minimum == value) return; minimum = value; Set(current); } }
         public float maxValue { get => maximum; set { if (maximum == value) return; maximum = value; Set(current); } }
-        public bool wholeNumbers { get => whole; set { if (whole == value) return; whole = value; Set(current); } }
-        public virtual float value { get => whole ? Mathf.Round(current) : current; set => Set(value); }
+        public virtual float value { get => current; set => Set(value); }
         public float normalizedValue
         {
             get => Mathf.Approximately(minimum, maximum) ? 0 : Mathf.InverseLerp(minimum, maximum, value);
@@ -167,13 +160,12 @@ namespace UnityEngine.UI
         void Set(float input)
         {
             float v = Mathf.Clamp(input, minimum, maximum);
-            if (whole) v = Mathf.Round(v);
             if (current == v) return;
             current = v;
             onValueChanged.Invoke(v);
         }
 
-        float StepSize => whole ? 1f : (maximum - minimum) * 0.1f;
+        float StepSize => (maximum - minimum) * 0.1f;
 
         public override Selectable FindSelectableOnLeft() =>
             navigation.mode == Navigation.Mode.Automatic ? null : base.FindSelectableOnLeft();

@@ -26,8 +26,8 @@ public class EnemyData : ScriptableObject
         BossCenterPos,
         Circle,       //  円運動.
         SideStaraight,   //側で直進  
-        RotCounterClockWise,
-        RotClockWise
+        RotCounterClockWise,   // 反時計回り.
+        RotClockWise   // 時計回り.
     }
     #endregion
 
