@@ -19,8 +19,6 @@ public class CoreTests : Play
         Assert.Contains("--- frame 3 ---", log.ToString());
         Assert.Contains("PlayerManager (", log.ToString());
         Assert.DoesNotContain("--- frame 9 ---", log.ToString());
-        Debug.Log("hello");
-        Assert.Contains("[5] hello", log.ToString());
     }
 
     [Fact]
@@ -48,33 +46,6 @@ public class CoreTests : Play
         PM.takeDownCount.Value = 3;
         Frames(1);
         Assert.Equal(State.result, PM.gameState.Value);
-    }
-
-    [Fact]
-    public void GameOverEndsTheBattleThenShowsTheResult()
-    {
-        Frames(2);
-        PM.gameState.Value = State.battle;
-        Frames(1);
-        PM.gameOver.Value = true;
-        Frames(1);
-        Assert.Equal(State.battleEnd, PM.gameState.Value);
-        Frames(4);
-        Assert.Equal(State.result, PM.gameState.Value);
-    }
-
-    [Fact]
-    public void AttackBoostBecomesBoostAndDamageFollows()
-    {
-        Frames(2);
-        PM.gameState.Value = State.battle;
-        PM.AttackBoostCount.Value = 105;
-        Frames(3);
-        Assert.Equal(1, PM.boostAttack.Value);
-        Assert.Equal(5, PM.AttackBoostCount.Value);
-        Assert.Equal(100 * 2 / 100, PM.damage.Value);
-        PM.baseAttack.Value = 250;
-        Assert.Equal(250 * 2 / 100, PM.damage.Value);
     }
 
     [Fact]

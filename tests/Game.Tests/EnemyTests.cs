@@ -47,6 +47,7 @@ public class EnemyTests : Play
             Frames(3);
         }
         Assert.Equal(1, PM.userData.gekitui);
+        Assert.Equal("ZakoHitEffect", zako.GetComponentInChildren<SpriteRenderer>().material.name); // the hit flash
         Assert.Contains("SE SE/AddENEMY_DEAD_CUSTUM2mp3", log.ToString());
         Assert.True(Object.FindObjectsOfType<EnergyItem>().Length > drops);
         Frames(70); // outline fade, back to the pool

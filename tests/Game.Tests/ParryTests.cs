@@ -6,21 +6,10 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
-using State = PlayerManager.GameState;
 
 public class ParryTests : Play
 {
     const string Parry = "<Mouse>/rightButton";
-
-    /// <summary>In battle at normal difficulty (the ship flown in).</summary>
-    static void Battle()
-    {
-        Menu();                              // the title intro
-        PM.gameState.Value = State.battleStart;
-        Frames(65);                          // the ship flies in
-        PM.gameState.Value = State.battle;
-        Frames(2);
-    }
 
     /// <summary>The boss stunned (its shield broken): GameTimerSet slows the game down over 2 s, opens the window
     /// (setsunaOn), the lock-on mark shakes 1 s and starts the count-down, then after setTimer s comes the lock-on.</summary>

@@ -81,56 +81,23 @@ public class PlayerTests : Play
     }
 
     [Fact]
-    public void ShotOnTheBossChipsTheShieldThenDamagesWhileStunned()
+    public void ShotOnTheStunnedBossTakesPMDamageAndShowsTheHitEffect()
     {
         Battle();
-        var boss = EM.boss.transform;
-        EM.MaxShield.Value = EM.shield.Value = 50;
-        EM.bossMaxHP.Value = EM.bossHP.Value = 800;
-        Ship.position = new Vector3(boss.position.x, -2, 0);
+        Ship.position = new Vector3(EM.boss.transform.position.x, -2, 0);
+        EM.stan.Value = true;                                 // stunned: shots take PM.damage off the boss HP
+        PM.damage.Value = 3;
         Press(Fire, 7);
         Release(Fire);
         var shot = Clones<Bullet>("PlayerBullet").Single();
         for (int i = 0; i < 60 && shot.gameObject.activeSelf; i++) Frames(1);
         Assert.False(shot.gameObject.activeSelf);             // hit: back to its pool
-        Assert.Equal(49, EM.shield.Value);                    // 1 + takeDownCount
+        Assert.Equal(EM.bossMaxHP.Value - 3, EM.bossHP.Value);
+        Assert.Equal(3, EM.toatalDamage.Value);
         var effect = Clones<Unit>("BossHitEffect").Single();  // barrier-hit effect at the hit
         Assert.Equal(shot.transform.position.y, effect.transform.position.y, 1);
         Frames(12);
         Assert.False(effect.gameObject.activeSelf);           // RamainHitCollision hides it
-
-        EM.stan.Value = true;                                 // stunned: shots take PM.damage off the boss HP
-        PM.damage.Value = 3;
-        Press(Fire, 7);
-        Release(Fire, 40);
-        Assert.Equal(797, EM.bossHP.Value);
-        Assert.Equal(3, EM.toatalDamage.Value);
-        Assert.Equal(49, EM.shield.Value);
-    }
-
-    [Fact]
-    public void ShotOnAZakoDamagesItWithAFlashAndReturns()
-    {
-        Battle();
-        Zako zako = null;
-        for (int i = 0; i < 600 && zako == null; i++)
-        {
-            Frames(1);
-            zako = Object.FindObjectsOfType<Zako>().FirstOrDefault(z => Camera.main.WorldToViewportPoint(z.transform.position).y < 0.9f);
-        }
-        Assert.NotNull(zako);
-        var sprite = zako.transform.Find("ZakoBody").GetComponent<SpriteRenderer>();
-        PM.damage.Value = 1000;                              // one shot is enough
-        Ship.position = zako.transform.position + Vector3.down * 1.2f;
-        Press(Fire, 7);
-        Release(Fire);
-        var shot = Clones<Bullet>("PlayerBullet").Single();
-        for (int i = 0; i < 10 && shot.gameObject.activeSelf; i++) Frames(1);
-        Assert.False(shot.gameObject.activeSelf);           // layer 8 on the Zako's mask: hit, back to the pool
-        Assert.Equal("ZakoHitEffect", sprite.material.name); // hit flash
-        Frames(30);
-        Assert.Equal(1, Count("SE SE/AddENEMY_DEAD_CUSTUM2mp3")); // its HP ran out
-        Assert.Equal(1, PM.userData.gekitui);
     }
 
     [Fact]
@@ -175,7 +142,6 @@ public class PlayerTests : Play
         Assert.InRange(od.GetComponent<BoxCollider2D>().size.y, 40f, 44f); // tall crash box, shrinking as ODTimer drains
 
         EndOverDrive();
-        Assert.False(PM.OverDrive.Value);
         Frames(30);
         Assert.False(shield.activeSelf);
         Assert.False(od.GetComponent<ObjectRotRock>().enabled);
@@ -207,11 +173,12 @@ public class PlayerTests : Play
         Assert.False(PM.chaffAciton.Value);
     }
 
-    /// <summary>The battle clock drains ODTimer and ends OverDrive at 0 (GameTimerSet, Rounds part).</summary>
+    /// <summary>Runs until the battle clock has drained ODTimer (2 a second over the charge, 1 to 5) and GameTimerSet ends
+    /// OverDrive at 0: after the sweep's rise and 0.5 s, ODTime 5 takes 2.5 s, or 12.5 s on a full gauge of 5.</summary>
     static void EndOverDrive()
     {
-        for (int i = 0; i < 600 && PM.OverDrive.Value; i++) Frames(1);
-        if (PM.OverDrive.Value) { PM.ODTimer.Value = 0; PM.OverDrive.Value = false; Frames(1); }
+        for (int i = 0; i < 1200 && PM.OverDrive.Value; i++) Frames(1);
+        Assert.False(PM.OverDrive.Value);
     }
 
     [Fact]

@@ -10,25 +10,10 @@ public class RoundTests : Play
     static string Text(string name) => Find<TMP_Text>(name).text;
     static float Gauge => Find<Image>("LimitTimerGauge").material.GetFloat("_Slider");
 
-    /// <summary>Lets the title intro end (it then sets startSelecter), so that a state set here stays.</summary>
-    static void AfterIntro()
-    {
-        for (int i = 0; i < 400 && PM.gameState.Value == State.title; i++) Frames(1);
-        Frames(1);
-    }
-
-    /// <summary>From the title's values to battle through the READY banner.</summary>
-    static void ToBattle()
-    {
-        AfterIntro();
-        PM.gameState.Value = State.battleStart;
-        Frames(150);
-    }
-
     [Fact]
     public void BattleStartShowsReadyThenGoThenTheBattleStarts()
     {
-        AfterIntro();
+        Menu();
         PM.gameState.Value = State.battleStart;
         Frames(60);
         Assert.Equal("R E A D Y", Text("ReadyText"));
@@ -47,7 +32,7 @@ public class RoundTests : Play
     [Fact]
     public void LaterRoundsShowTheirNumberAndTheLastOneFinalRound()
     {
-        AfterIntro();                                         // normal: 3 rounds
+        Menu();                                               // normal: 3 rounds
         PM.takeDownCount.Value = 1;
         PM.gameState.Value = State.battleStart;
         Frames(1);
@@ -56,7 +41,7 @@ public class RoundTests : Play
         Assert.Equal("R O U N D 2", Text("ReadyText"));      // READY is only for the first round
 
         Engine.Boot(Scene.Build);                             // a new scene (one battleStart each)
-        AfterIntro();
+        Menu();
         PM.takeDownCount.Value = 2;
         PM.gameState.Value = State.battleStart;
         Frames(1);
@@ -64,9 +49,28 @@ public class RoundTests : Play
     }
 
     [Fact]
+    public void BossDownEndsTheRoundThenAPickLeadsToRoundTwo()
+    {
+        Battle();
+        EM.stan.Value = true;                                 // stunned: a shot takes the boss HP
+        PM.baseAttack.Value = 100 * 1000;
+        BulletManager.Instance.NormalBullet((Vector2)EM.boss.transform.position + Vector2.down * 0.3f, 90);
+        for (int i = 0; i < 600 && PM.gameState.Value != State.skillSelect; i++) Frames(1); // battleEnd: the ship and the boss fly off
+        Assert.Equal(State.skillSelect, PM.gameState.Value);
+        Frames(70);                                           // the cards slide in
+        Program.Click("SkillCard0Select");
+        for (int i = 0; i < 600 && PM.gameState.Value != State.battleStart; i++) Frames(1);
+        Frames(1);
+        Assert.Equal("R O U N D 2", Text("ReadyText"));
+        Ready();
+        Assert.Equal(State.battle, PM.gameState.Value);
+        Assert.Equal(1f, PM.gameSpeed);                       // battleEnd stopped the game
+    }
+
+    [Fact]
     public void InBattleTheClockRunsTheGaugeFollowsTheLimitAndZeroIsGameOver()
     {
-        ToBattle();
+        Battle();
         Assert.Equal(PM.limitTimer.Value / PM.maxLimitTimer.Value, Gauge, 3); // filled to limitTimer / maxLimitTimer
         float t = PM.gameTime.Value, limit = PM.limitTimer.Value;
         Frames(60);
@@ -86,7 +90,7 @@ public class RoundTests : Play
     [Fact]
     public void PauseStopsTheBattleAndHoldingRightResumes()
     {
-        ToBattle();
+        Battle();
         Press("<Keyboard>/escape", 2);
         Release("<Keyboard>/escape");
         Assert.True(PM.GamePause);
@@ -114,7 +118,7 @@ public class RoundTests : Play
     [Fact]
     public void GameOverResultCountsUpAndItsGaugesOpenConfigOrReturnToTitle()
     {
-        ToBattle();
+        Battle();
         EM.bossHP.Value = EM.bossMaxHP.Value / 2;
         PM.missCount.Value = 3;
         PM.limitTimer.Value = 0;
@@ -143,7 +147,7 @@ public class RoundTests : Play
     [Fact]
     public void ClearResultCountsUpAndHoldingLeftRestartsAtTheSkillPickWithSkillsLocked()
     {
-        ToBattle();
+        Battle();
         ItemUnlockManager.Instance.Unlock(SkillType.PlayerSizeUp);
         PM.gameTime.Value = 42f;
         PM.SuccesseshighScore.Value = 7;
