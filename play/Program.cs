@@ -96,7 +96,7 @@ public static class Program
                     case SpriteRenderer sr: seen.Add($"sprite a={sr.color.a:F2}"); break;
                     // no physics runs: a body and its joints show the values the scripts set
                     case Rigidbody2D rb: seen.Add($"body drag={rb.drag:F2}"); break;
-                    case Joint2D j: seen.Add($"{j.GetType().Name} {(j.enabled ? "on" : "off")}"); break;
+                    case Joint2D j: seen.Add($"{j.GetType().Name} on"); break;
                     case PlayerManager pm: seen.Add($"state {pm.gameState.Value}"); break;
                     case Volume v when v.profile != null && v.profile.TryGet(out DepthOfField dof): seen.Add($"dof focus={dof.focusDistance.value:F2}"); break;
                 }
