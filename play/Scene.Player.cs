@@ -21,14 +21,15 @@ public static partial class Scene
     /// <summary>The OverDrive sweep (ODAction).</summary>
     static void OverDrive()
     {
-        // ----- OverDrive sweep: parked below the screen (its local origin), its 3x16 box out of the Zakos' reach (down to y -7.9);
+        // ----- OverDrive sweep: parked below the screen at y -15 (its local origin, where ODAction holds it during OverDrive),
+        // its 3x12 box (top at y -9) out of the Zakos' reach (down to y -7.9);
         // during OverDrive it rises under the player's x with a tall crash box (layer 14: Zako hp -> 0, enemy bullets gone)
         // that shrinks as ODTimer drains -----
         var odRoot = New("OverDrive");
-        odRoot.transform.position = new Vector3(0, -25, 0);
+        odRoot.transform.position = new Vector3(0, -15, 0);
         var od = New("ODAction", odRoot.transform);
         od.layer = CrashLayer;
-        var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 16) });
+        var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 12) });
         var odPs = Add<ParticleSystem>(od);
         var psMain = odPs.main; psMain.playOnAwake = false;
         var rot = Add<ObjectRotRock>(od);
@@ -39,7 +40,7 @@ public static partial class Scene
         Add<ODAction>(od, new
         {
             ps = odPs, objectRot = rot, shield = odShield, hitCollider = odBox, trails = new List<TrailRenderer> { odTrail },
-            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = new Vector2(3, 16),
+            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = new Vector2(3, 12),
             openD = 0.3f, closeD = 0.3f, PSdistance = 3f, PsDistanceClose = 0.5f,
             openEase = DG.Tweening.Ease.OutQuad, closeEase = DG.Tweening.Ease.InQuad,
         });

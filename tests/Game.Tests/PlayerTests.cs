@@ -136,16 +136,16 @@ public class PlayerTests : Play
         Assert.Equal(1, Count("SE SE/AddCounterCustam"));
         Assert.True(shield.activeSelf);
         Assert.True(od.GetComponent<ObjectRotRock>().enabled);
-        Frames(20);
+        Frames(17);
         Assert.Equal(-3f, od.position.x);  // rises under the player
-        Assert.True(od.position.y > -25);
+        Assert.Equal(-6f, od.position.y, 2); // first stage: root y -15 + pos.y 9
         Assert.InRange(od.GetComponent<BoxCollider2D>().size.y, 40f, 44f); // tall crash box, shrinking as ODTimer drains
 
         EndOverDrive();
         Frames(30);
         Assert.False(shield.activeSelf);
         Assert.False(od.GetComponent<ObjectRotRock>().enabled);
-        Assert.Equal(new Vector3(0, -25, 0), od.position); // back at its origin below the screen
+        Assert.Equal(new Vector3(0, -15, 0), od.position); // back at its origin below the screen
     }
 
     [Fact]
