@@ -29,7 +29,8 @@ public static partial class Scene
         odRoot.transform.position = new Vector3(0, -15, 0);
         var od = New("ODAction", odRoot.transform);
         od.layer = CrashLayer;
-        var odBox = Add<BoxCollider2D>(od, new { size = new Vector2(3, 12) });
+        var restBox = new Vector2(3, 12); // the box's size before the first OverDrive and after each one
+        var odBox = Add<BoxCollider2D>(od, new { size = restBox });
         var odPs = Add<ParticleSystem>(od);
         var psMain = odPs.main; psMain.playOnAwake = false;
         var rot = Add<ObjectRotRock>(od);
@@ -40,7 +41,7 @@ public static partial class Scene
         Add<ODAction>(od, new
         {
             ps = odPs, objectRot = rot, shield = odShield, hitCollider = odBox, trails = new List<TrailRenderer> { odTrail },
-            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = new Vector2(3, 12),
+            pos = new Vector2(0, 9), boxDis = new Vector2(3, 44), boxDisClose = restBox,
             openD = 0.3f, closeD = 0.3f, PSdistance = 3f, PsDistanceClose = 0.5f,
             openEase = DG.Tweening.Ease.OutQuad, closeEase = DG.Tweening.Ease.InQuad,
         });
