@@ -88,6 +88,40 @@ public class SkillTests : Play
     }
 
     [Fact]
+    public void APickDisablesTheCardsUntilTheNextSkillSelect()
+    {
+        Menu();
+        EnterSkillSelect();
+        var second = CardSkill(1);
+        var third = CardName(2);
+        Program.Click("SkillCard0Select");
+        Frames(5);
+        Program.Click("SkillCard1Select");                   // during the outro: another card, a reroll, the same card
+        Program.Click("SkillCard2Reroll");
+        Program.Click("SkillCard0Select");
+        Frames(40);
+        Assert.Equal(1, PM.UnLockSkillCount.Value);
+        Assert.False(Unlocks.IsSkillUnlocked(second));
+        Assert.Equal(third, CardName(2));
+        Frames(200);
+        Assert.Equal(State.battleStart, PM.gameState.Value);
+        PM.gameState.Value = State.battleEnd;
+        Frames(2);
+        EnterSkillSelect();
+        Assert.True(Find<Button>("SkillCard0Select").interactable);
+    }
+
+    [Fact]
+    public void ASecondUnlockManagerLeavesTheFirstInCharge()
+    {
+        Menu();
+        var first = Unlocks;
+        new GameObject("ItemUnlockManager2").AddComponent<ItemUnlockManager>();
+        Frames(1);
+        Assert.Same(first, Assert.Single(Object.FindObjectsOfType<ItemUnlockManager>()));
+    }
+
+    [Fact]
     public void OnlyLockedSkillsAreDrawnAndRerollNeedsAFreeOne()
     {
         Menu();

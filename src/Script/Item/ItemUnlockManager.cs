@@ -36,7 +36,7 @@ public class ItemUnlockManager : MonoBehaviour
     void Awake()
     {
         // --- 複数存在する場合（秒差生成や残存対策） ---
-        var others      = FindObjectsOfType<ItemUnlockManager>();
+        var others      = FindObjectsOfType<ItemUnlockManager>().Where(x => x != Instance); // 登録済みのInstanceは残す
         var sameScene   = others.Where(x => x != this && x.gameObject.scene == gameObject.scene);
         var badInstance = others.Where(x => x != this && x.gameObject.scene.buildIndex == -1);
         foreach (var dup in sameScene.Concat(badInstance))

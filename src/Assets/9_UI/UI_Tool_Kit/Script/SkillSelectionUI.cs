@@ -370,6 +370,12 @@ public class SkillSelectionUI : MonoBehaviour
     /// </summary>
     private void SelectSkill(int index)
     {
+        // 選択後はボタンを無効化して多重選択・リロールを防ぐ（次の登場時に有効化）
+        foreach(var p in choicePanels)
+        {
+            if (p.SelectButton) { p.SelectButton.interactable = false; }
+            if (p.RerollButton) { p.RerollButton.interactable = false; }
+        }
         selectionManager.SelectSkill(index);
         StartCoroutine(PostSelectionAnimationCoroutine(index));
     }
