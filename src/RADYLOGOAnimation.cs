@@ -359,7 +359,7 @@ public class RADYLOGOAnimation : MonoBehaviour
         }
         if (SingletonMonoBehaviour<PlayerManager>.Instance.takeDownCount.Value == SingletonMonoBehaviour<PlayerManager>.Instance.gameMaxTake.Value - 1)
         {
-            text.text = "FINALROUND" + "\n" + "<size=fontSize/2>" + 
+            text.text = "FINALROUND" + "\n" + "<size=50%>" + 
                 SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value +
                 "</size>";
         }

@@ -45,7 +45,7 @@ public class RoundTests : Play
         PM.takeDownCount.Value = 2;
         PM.gameState.Value = State.battleStart;
         Frames(1);
-        Assert.Equal("FINALROUND\n<size=fontSize/2>" + EM.bossMaxHP.Value + "</size>", Text("ReadyText"));
+        Assert.Equal("FINALROUND\n<size=50%>" + EM.bossMaxHP.Value + "</size>", Text("ReadyText"));
     }
 
     [Fact]
@@ -113,6 +113,18 @@ public class RoundTests : Play
         PM.gameState.Value = State.skillSelect;               // Pause only acts in battle
         Press("<Keyboard>/escape", 2);
         Assert.False(PM.GamePause);
+    }
+
+    [Fact]
+    public void UnpausingWhileThePanelFadesInHidesIt()
+    {
+        Battle();
+        Press("<Keyboard>/escape", 2);
+        Release("<Keyboard>/escape", 20);                     // the panel fades in over 1 s
+        PM.GamePause = false;                                 // what the resume gauge sets (GameRestertButton)
+        Frames(60);
+        Assert.Equal(0f, Find<CanvasGroup>("PausePanel").alpha);
+        Assert.Equal(-140f, ((RectTransform)GameObject.Find("PausePanel").transform).anchoredPosition.y);
     }
 
     [Fact]

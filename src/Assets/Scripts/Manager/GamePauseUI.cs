@@ -30,6 +30,7 @@ public class GamePauseUI : MonoBehaviour
                 }
                 else
                 {
+                    canvas.DOKill();
                     Vector3 b = rect.anchoredPosition;
                     canvas.alpha = 0;
                     b.y = -140;
