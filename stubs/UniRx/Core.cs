@@ -84,11 +84,13 @@ namespace UniRx
         public static IDisposable Create(Action disposeAction) => RxDisposables.Disposable.Create(disposeAction);
     }
 
-    /// <summary>Disposes what it holds on Clear (and stays usable) or on Dispose (later additions are disposed at once).</summary>
+    /// <summary>Disposes what it holds on Clear (and stays usable) or on Dispose (later additions are disposed at once);
+    /// Remove takes one item out and disposes it.</summary>
     public sealed class CompositeDisposable : IDisposable
     {
         readonly RxDisposables.CompositeDisposable inner = new RxDisposables.CompositeDisposable();
         public void Add(IDisposable item) => inner.Add(item);
+        public bool Remove(IDisposable item) => inner.Remove(item);
         public void Clear() => inner.Clear();
         public void Dispose() => inner.Dispose();
     }

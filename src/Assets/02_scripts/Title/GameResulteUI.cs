@@ -80,9 +80,10 @@ public class GameResulteUI : MonoBehaviour
                 }).AddTo(this.gameObject);
             this.ObserveEveryValueChanged(_ => AudioManager.SingletonMonoBehaviour<PlayerManager>.Instance.gameState.Value)
                 .Where(a => a != PlayerManager.GameState.result)
-                .Where(_ => canvas.alpha == 1)
+                .Where(_ => canvas.alpha > 0)
                 .Subscribe(_ =>
                 {
+                    canvas.DOKill();
                     canvas.DOFade(0, 0.2f).From(1).OnComplete(() =>
                     {
                         for (int i = 0; i < objects.Count; i++)
@@ -142,7 +143,7 @@ public class GameResulteUI : MonoBehaviour
             case ScoreType.highSucusses:
                 highSuc = AudioManager.SingletonMonoBehaviour<PlayerManager>.Instance.SuccesseshighScore.Value;
                 fadeSequence.Append(DOTween.To(() => rate, x => rate = x, highSuc, duration).SetEase(ease)
-                    .OnUpdate(() => text.text = hedderText + "\n" + rate.ToString() + "回"));
+                    .OnUpdate(() => text.text = hedderText + "\n" + rate.ToString("F0") + "回"));
                 break;
             default:
                 break;
@@ -178,7 +179,7 @@ public class GameResulteUI : MonoBehaviour
             case ScoreType.highSucusses:
                 highSuc = AudioManager.SingletonMonoBehaviour<PlayerManager>.Instance.missCount.Value;
                 fadeSequence.Append(DOTween.To(() => rate, x => rate = x, highSuc, duration).SetEase(ease)
-                    .OnUpdate(() => text.text = hedderGameOverText + "\n" + rate.ToString() + "回"));
+                    .OnUpdate(() => text.text = hedderGameOverText + "\n" + rate.ToString("F0") + "回"));
                 break;
             default:
                 break;

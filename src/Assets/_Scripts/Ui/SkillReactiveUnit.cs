@@ -177,6 +177,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
         {
             ItemUnlockManager.Instance.UnregisterSkillStream(type, sub);
             sub.Dispose();
+            disposables.Remove(sub);
             _skillStreams.Remove(type);
         }
 

@@ -66,9 +66,9 @@ public class SkillSelectionManager : MonoBehaviour
         if (index < 0 || index >= currentChoices.Count || choiceRerollCounts.GetValueOrDefault(index, 0) <= 0)
             return false;
 
-        choiceRerollCounts[index]--;
         var candidates = GetRerollCandidates(index);
         if (candidates.Count == 0) return false;
+        choiceRerollCounts[index]--;
 
         var weightMap = tierWeights.ToDictionary(t => t.tier, t => t.weight);
         var usedTypes = currentChoices.Where((_, i) => i != index).Select(s => s.skillType).ToHashSet();

@@ -285,7 +285,7 @@ public class ChoiceUIPanel : MonoBehaviour
         desc = Regex.Replace(desc, @"\[value([*/+-]\d+\.?\d*)\]", match =>
         {
             string opAndValue = match.Groups[1].Value;
-            float opValue = float.Parse(opAndValue.Substring(1));
+            float opValue = float.Parse(opAndValue.Substring(1), System.Globalization.CultureInfo.InvariantCulture);
             float baseValue = skill.skillValue;
 
             return opAndValue[0] switch
