@@ -66,6 +66,16 @@ public class TitleTests : Play
     }
 
     [Fact]
+    public void PadFocusesTheMenuWithNoMouseConnected()
+    {
+        ToMenu();
+        InputSystem.RemoveDevice(Mouse.current);
+        Press("<Gamepad>/dpad/right"); Release("<Gamepad>/dpad/right", 2);
+        Assert.Equal("StartButton", Selected.name);
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
     public void StartDifficultyAndMonitorLeadToSkillSelect()
     {
         ToMenu();

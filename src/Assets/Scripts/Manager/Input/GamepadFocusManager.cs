@@ -105,7 +105,7 @@ public class GamepadFocusManager : SingletonMonoBehaviour<GamepadFocusManager>
     private GameObject GetCurrentMouseHoverObject()
     {
         var es = EventSystem.current;
-        if (es == null) return null;
+        if (es == null || UnityEngine.InputSystem.Mouse.current == null) return null;
         var mousePos = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
         var pointerData = new PointerEventData(es)
         {

@@ -74,6 +74,7 @@ public class UISelectionManager : MonoBehaviour
    //マウスが乗っている最初のSelectableを返し、ホバー状態を解除する
     private GameObject GetHoveredSelectableAndClearHover()
     {
+        if (Mouse.current == null) return null;
         var pointer = new PointerEventData(eventSystem)
         {
             position = Mouse.current.position.ReadValue()
