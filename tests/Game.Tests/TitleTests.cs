@@ -76,6 +76,22 @@ public class TitleTests : Play
     }
 
     [Fact]
+    public void OnceTheMonitorOpensTheMouseNoLongerClearsThePadSelection()
+    {
+        ToMenu();
+        Program.Click("StartButton");
+        Frames(60);
+        Program.Click("NormalButton");
+        Frames(200);
+        Assert.Equal(State.skillSelect, PM.gameState.Value);
+        Press("<Gamepad>/dpad/right"); Release("<Gamepad>/dpad/right", 2);
+        Assert.Equal("SkillCard0Select", Selected.name);
+        InputSystem.SetMousePosition(new Vector2(100, 100));
+        Frames(2);
+        Assert.Equal("SkillCard0Select", Selected.name);
+    }
+
+    [Fact]
     public void StartDifficultyAndMonitorLeadToSkillSelect()
     {
         ToMenu();

@@ -18,6 +18,7 @@ public class UISelectionManager : MonoBehaviour
     public InputSystemUIInputModule inputModule;             // UI を操作する入力
 
     private bool isPointActionDisabled = false;            // 現在 Point 操作が無効かどうか
+    private CompositeDisposable disposables = new CompositeDisposable(); // 有効な間だけの購読
 
     private void OnEnable()
     {
@@ -34,7 +35,7 @@ public class UISelectionManager : MonoBehaviour
                     isPointActionDisabled = false;
                 }
             }).
-            AddTo(this);
+            AddTo(disposables);
 
         //コントローラが入力されたら
         var moveAction = playerInput.actions["Move"];
@@ -59,7 +60,7 @@ public class UISelectionManager : MonoBehaviour
                     isPointActionDisabled = true;
                 }
             })
-            .AddTo(this);
+            .AddTo(disposables);
 
         // 説明モニタが開かれたときにスクリプトを無効化
         this.ObserveEveryValueChanged(_ => SingletonMonoBehaviour<PlayerManager>.Instance.gameState.Value)
@@ -68,7 +69,18 @@ public class UISelectionManager : MonoBehaviour
             {
                 // スクリプトを無効化
                 this.enabled = false;
-            }).AddTo(this);
+            }).AddTo(disposables);
+    }
+
+    private void OnDisable()
+    {
+        // 無効化されたら購読を止め、Point 操作を有効に戻す
+        disposables.Clear();
+        if (isPointActionDisabled)
+        {
+            inputModule.point.action.Enable();
+            isPointActionDisabled = false;
+        }
     }
 
    //マウスが乗っている最初のSelectableを返し、ホバー状態を解除する
