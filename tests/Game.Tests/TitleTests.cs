@@ -76,6 +76,19 @@ public class TitleTests : Play
     }
 
     [Fact]
+    public void MenuNavigationIsBuiltWithAButtonOff()
+    {
+        ToMenu();
+        Find<Button>("QuitButton").interactable = false;
+        Find<UINavigationBuilder>("TitleMenu").Rebuild();              // three buttons: the second column is one button
+        EventSystem.current.SetSelectedGameObject(GameObject.Find("StartButton"));
+        Press("<Keyboard>/d"); Release("<Keyboard>/d");
+        Assert.Equal("ConfigButton", Selected.name);
+        Press("<Keyboard>/d"); Release("<Keyboard>/d");
+        Assert.Equal("StartButton", Selected.name);
+    }
+
+    [Fact]
     public void OnceTheMonitorOpensTheMouseNoLongerClearsThePadSelection()
     {
         ToMenu();

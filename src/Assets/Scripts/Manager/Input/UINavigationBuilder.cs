@@ -53,7 +53,7 @@ public class UINavigationBuilder : MonoBehaviour
     /// </summary>
     private void BuildVerticalGroupsNavigation(List<Button> buttons)
     {
-        int groupCount = buttons.Count / buttonsPerGroup;
+        int groupCount = (buttons.Count + buttonsPerGroup - 1) / buttonsPerGroup; // 末尾の欠けたグループも数える
 
         for (int i = 0; i < buttons.Count; i++)
         {
@@ -67,8 +67,8 @@ public class UINavigationBuilder : MonoBehaviour
             // --- 1. 上下の接続 ---
             if (positionInGroup == 0) // グループの先頭（「はい」ボタン）
             {
-                nav.selectOnDown = (positionInGroup + 1 < buttonsPerGroup) ? buttons[i + 1] : null;
-                nav.selectOnUp = loopVertical ? buttons[i + buttonsPerGroup - 1] : upTarget;
+                nav.selectOnDown = (positionInGroup + 1 < buttonsPerGroup && i + 1 < buttons.Count) ? buttons[i + 1] : null;
+                nav.selectOnUp = loopVertical ? buttons[Mathf.Min(i + buttonsPerGroup - 1, buttons.Count - 1)] : upTarget;
             }
             else // グループの末尾（「いいえ」ボタン）
             {
