@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -28,7 +29,14 @@ public class KeyConfigTests : Play
     {
         StartRebinding();
         Assert.Equal("移動（Up）のキーを入力してください", Text("KeyInstructionText"));
-        foreach (var key in new[] { "i", "j", "k", "l", "q", "e" }) Tap("<Keyboard>/" + key);
+        var events = Object.FindObjectOfType<EventSystem>();
+        foreach (var key in new[] { "i", "j", "k", "l" }) Tap("<Keyboard>/" + key);
+        Assert.Equal("攻撃ボタンのキーを入力してください", Text("KeyInstructionText"));
+        Assert.False(events.enabled);                                   // UI input stays off from Move to Fire
+        Tap("<Keyboard>/q");
+        Assert.False(events.enabled);                                   // and to Parry
+        Tap("<Keyboard>/e");
+        Assert.True(events.enabled);
         Assert.Equal("設定画面", Text("KeyInstructionText"));
         Assert.Equal("Q", Text("FireKeyText"));
         Assert.Equal("E", Text("ParryKeyText"));

@@ -221,8 +221,8 @@ public class InputRebinding : MonoBehaviour
                     {
                         WaitForReleaseThenProceed(() =>
                         {
-                            _isWaitingForFire.Value = false;
                             _isWaitingForParry.Value = true;
+                            _isWaitingForFire.Value = false;
                             StartRebinding(PARRY_ACTION, () =>
                             {
                                 WaitForReleaseThenProceed(() =>
@@ -368,8 +368,8 @@ public class InputRebinding : MonoBehaviour
             {
                 WaitForReleaseThenProceed(() =>
                 {
-                    _isWaitingForFire.Value = false;
                     _isWaitingForParry.Value = true;
+                    _isWaitingForFire.Value = false;
                     StartRebinding(PARRY_ACTION, () =>
                     {
                         WaitForReleaseThenProceed(() =>
@@ -433,19 +433,19 @@ public class InputRebinding : MonoBehaviour
                     StartSingleDirectionRebinding(moveAction, baseIndex + 4, "Right", () =>
                     {
                         UpdateMoveText();
-                        _isWaitingForMove.Value = false;
                         moveAction.Enable(); // アクション有効化
                         _keyBindingDisplay.UpdateBindingsDisplay(); // マッピング更新
                         SaveMoveBindings(); // Moveバインド設定を保存
 
                         // FireとParryも同一セッションで
                         _isWaitingForFire.Value = true;
+                        _isWaitingForMove.Value = false;
                         StartRebinding(FIRE_ACTION, () =>
                         {
                             WaitForReleaseThenProceed(() =>
                             {
-                                _isWaitingForFire.Value = false;
                                 _isWaitingForParry.Value = true;
+                                _isWaitingForFire.Value = false;
                                 StartRebinding(PARRY_ACTION, () =>
                                 {
                                     WaitForReleaseThenProceed(() =>
