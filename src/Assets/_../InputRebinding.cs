@@ -663,6 +663,7 @@ public class InputRebinding : MonoBehaviour
         if (_playerInput != null && _playerInput.actions != null)
         {
             _playerInput.actions.Disable(); // アクション無効化
+            _playerInput.onControlsChanged -= OnControlsChanged; // コントロール変更監視停止
         }
         InputSystem.onDeviceChange -= OnDeviceChange; // デバイス監視停止
         _disposables.Dispose(); // UniRx購読解放
