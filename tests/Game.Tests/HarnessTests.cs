@@ -21,13 +21,13 @@ public class HarnessTests : Play
         Assert.Equal(0, Shots());                 // first volley after rotDuration × 1.1
         Frames(5);
         int volley = Shots();
-        Assert.True(volley >= 3 * 2, $"{volley}"); // shotCount 3..5, from both timers (count and shot)
+        Assert.Equal(3, volley);                  // shotCount 3 (normal), from one timer: the second replaces the first
         var first = Object.FindObjectsOfType<EnemyBullet>().First();
         var at = first.transform.position;
         Frames(5);
         Assert.NotEqual(at, first.transform.position);
         Frames(120);
-        Assert.Equal(3 * 2, log.ToString().Split('\n').Count(l => l.EndsWith("] cb"))); // shotRepeat volleys per timer
+        Assert.Equal(3, log.ToString().Split('\n').Count(l => l.EndsWith("] cb"))); // shotRepeat volleys
         Assert.Equal(4f, EM.enemyShotSpeed);      // its speed, written into EM
     }
 

@@ -67,6 +67,7 @@ public class DanmakuTest : MonoBehaviour
 
         loopAngle = 180;
 
+        timer?.Dispose();
         timer = Observable.Timer(TimeSpan.FromSeconds(rotDuration * 1.1f), TimeSpan.FromSeconds(enemyManager.enemyShotWait))
           .Where(_ => min.x < transform.position.x && transform.position.y > min.y && max.x > transform.position.x &&
              max.y > transform.position.y)
