@@ -74,7 +74,7 @@ public class DanmakuTest : MonoBehaviour
           .Take(createCount)
           .Subscribe(_ =>
           {
-              loopAngle += 180 / createCount;
+              loopAngle += 180f / createCount;
               Debug.Log(loopAngle);
               CreateBullet(transform.position, bulletType, shotCount, shotAngle, middleSize);
           })
