@@ -115,9 +115,10 @@ public class GameScorePanel : MonoBehaviour
                                 scoreRankM.text = text;
                                 scoreRankT.text = text;
                             }).OnComplete(() => {
-                                scoreRankB.text = userData.scoreRank.ToString();
-                                scoreRankM.text = userData.scoreRank.ToString();
-                                scoreRankT.text = userData.scoreRank.ToString();
+                                string rank = ES3.KeyExists(level.ToString()) ? userData.scoreRank.ToString() : "?"; // データがなければ「?」
+                                scoreRankB.text = rank;
+                                scoreRankM.text = rank;
+                                scoreRankT.text = rank;
                             })
                             );
                 }
