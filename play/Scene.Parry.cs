@@ -44,7 +44,7 @@ public static partial class Scene
 
         // lock-on mark: closes in on the ship during the slow motion, shakes on setsunaOn, red on lockOn
         var mark = New("LockOnMark");
-        Add<LockOnMark>(mark, new { sprite = Add<SpriteRenderer>(mark, new { sprite = ParrySprite() }), start = Vector2.one * 3f, shufflePower = 0.3f });
+        Add<LockOnMark>(mark, new { sprite = Add<SpriteRenderer>(mark, new { sprite = ParrySprite() }), startDistance = Vector2.one * 3f, shufflePower = 0.3f });
 
         // penalty shot: a tracer from a screen corner into the ship
         var penalty = New("PenaltyShot");

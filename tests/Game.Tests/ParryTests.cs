@@ -12,7 +12,7 @@ public class ParryTests : Play
     const string Parry = "<Mouse>/rightButton";
 
     /// <summary>The boss stunned (its shield broken): GameTimerSet slows the game down over 2 s, opens the window
-    /// (setsunaOn), the lock-on mark shakes 1 s and starts the count-down, then after setTimer s comes the lock-on.</summary>
+    /// (setsunaOn), the lock-on mark shakes setTimer s and starts the count-down, then after setTimer s comes the lock-on.</summary>
     static void LockedOn()
     {
         Battle();
@@ -135,6 +135,22 @@ public class ParryTests : Play
         Release(Parry, 2);
         Assert.Equal(2, Count("SE SE/ShotGunFire"));
         Assert.Equal(40f, PM.hitMinusCount.Value);
+    }
+
+    [Fact]
+    public void LockOnMarkComesInFromItsRingRoundTheShipEachStun()
+    {
+        LockedOn();
+        for (int i = 0; i < 120 && PM.lockOn.Value; i++) Frames(1); // no parry: the miss hides the mark
+        Frames(60);
+        var mark = Object.FindObjectsOfType<LockOnMark>(true).Single().transform;
+        var ship = GameObject.Find("Player").transform.position;
+        EM.stan.Value = false;               // the stun runs out; the next one slows the game again
+        Frames(2);
+        EM.stan.Value = true;
+        Frames(5);
+        Assert.True(mark.gameObject.activeSelf);
+        Assert.Equal(3f * PM.gameSpeed, Vector2.Distance(mark.position, ship), 1); // startDistance 3, closing in
     }
 
     [Fact]

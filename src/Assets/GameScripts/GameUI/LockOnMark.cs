@@ -84,7 +84,7 @@ public class LockOnMark : MonoBehaviour
     {
         var c = Color.white;
         c.a = 0;
-        tween = transform.DOShakePosition(1f,shufflePower,3,5f,false,true).SetEase(Ease.OutSine).OnComplete(() => {
+        tween = transform.DOShakePosition(duration,shufflePower,3,5f,false,true).SetEase(Ease.OutSine).OnComplete(() => {
             SEManager.Instance.Play("SE/Lockpipipi",0.5f);
             playerManager.fireCountDown.Value = true;
             return;
@@ -113,8 +113,8 @@ public class LockOnMark : MonoBehaviour
     /// <returns></returns>
     public Vector2 SetStartPos(Vector2 pos){
         var random = UnityEngine.Random.Range(0,360);
-        var x = pos.x + start.x * Mathf.Cos(random * Mathf.Deg2Rad);
-        var y = pos.y + start.y * Mathf.Sin(random * Mathf.Deg2Rad);
+        var x = pos.x + startDistance.x * Mathf.Cos(random * Mathf.Deg2Rad);
+        var y = pos.y + startDistance.y * Mathf.Sin(random * Mathf.Deg2Rad);
         pos = new Vector2(x,y);
         return pos;
     }
