@@ -100,13 +100,13 @@ public static partial class Scene
             text = prompt, image = wipe, duration = 0.2f, duration2 = 0.3f, ease = Ease.OutCubic, ease2 = Ease.InCubic,
         });
 
-        // damage count-up after an impact
+        // damage count-up after an impact: it counts for 1 s while the pop grows (1.4 × duration on the eased timeline), then holds
         var texts = new List<TextMeshProUGUI>();
         for (int i = 0; i < 2; i++)
             texts.Add(Add<TextMeshProUGUI>(NewUI("ImpactDamage" + i, canvas, 0, 120 - 60 * i, 600, 80), new { raycastTarget = false }));
         Add<ImpactDamageUISetter>(New("ImpactDamageUI", canvas), new
         {
-            texts, wait = 0.1f, fontSize = 40f, fontSizeNext = 80f, startSpace = 0f, nextSpace = 40f, duration = 0.5f, interval = 0.6f,
+            texts, wait = 0.1f, fontSize = 40f, fontSizeNext = 80f, startSpace = 0f, nextSpace = 40f, duration = 1.2f, interval = 0.6f,
         });
     }
 

@@ -91,6 +91,7 @@ public class ParryTests : Play
         Assert.False(gray.active);
         Assert.Equal(1f, PM.gameSpeed);
         Frames(40);                          // inpactTime 1.5 s
+        Assert.Equal(EM.toatalDamage.Value + "DAMAGE", damage.text); // counted up to the total (1 s)
         Assert.False(PM.inpactAttack.Value);
         Assert.False(ring.enabled);
         Frames(120);

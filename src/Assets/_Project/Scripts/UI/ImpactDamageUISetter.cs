@@ -66,7 +66,7 @@ public class ImpactDamageUISetter : MonoBehaviour
                 }
             }).AddTo(this.gameObject);
 
-        var value = this.ObserveEveryValueChanged(_ => enemyManager.toatalDamage.Value)
+        var value = Observable.EveryUpdate().Select(_ => enemyManager.toatalDamage.Value)
             .Where(a => 0 < a)
             .Where(_ => !stop)
             .Subscribe(a =>
