@@ -106,6 +106,22 @@ public class EnemyTests : Play
     }
 
     [Fact]
+    public void DelayedZakoTurnsDownAfterMovingItsDistanceFromWhereItAppears()
+    {
+        Battle();
+        EM.move = EnemyData.Move.delayStaraight; // the wave's move: out to the side of the boss, then down
+        Zako zako = null;
+        for (int i = 0; i < 600 && zako == null; i++) // the second one: 1.5 left of the boss, heading left
+        {
+            Frames(1);
+            zako = Zakos().FirstOrDefault(z => Mathf.Abs(z.transform.eulerAngles.z - 180) < 0.01f);
+        }
+        var from = zako.transform.position;
+        for (int i = 0; i < 300 && Mathf.Abs(zako.transform.eulerAngles.z - 180) < 0.01f; i++) Frames(1);
+        Assert.InRange(Vector2.Distance(zako.transform.position, from), 3.4f, 3.6f); // √12 from where it appeared
+    }
+
+    [Fact]
     public void StunEndRefillsTheShieldAndClearsTheDamage()
     {
         Battle();

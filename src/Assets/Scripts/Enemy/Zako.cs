@@ -376,11 +376,11 @@ public class Zako : BattleUnit
 
                 if (enemyManager.loopReverse)
                 {
-                    loopAngle -= shotAngle / repeat;
+                    loopAngle -= (float)shotAngle / repeat;
                 }
                 else
                 {
-                    loopAngle += shotAngle / repeat;
+                    loopAngle += (float)shotAngle / repeat;
                 }
                 SingletonMonoBehaviour<EnemyBulletPuttern>.Instance.CreateBullet(transform.position, bulletType, createCount, shotAngle, enemyCount, index, middleSize, loopAngle, transform.eulerAngles.z);
 
@@ -504,7 +504,7 @@ public class Zako : BattleUnit
                 break;
 
             case EnemyData.Move.Circle:
-                var z = UnityEngine.Random.Range(0, 1) + 1;
+                var z = UnityEngine.Random.Range(0, 2) + 1;
                 var t = Mathf.InverseLerp(0, enemyManager.enemyCreateCount, index);
                 if (z % 2 == 0)
                 {
@@ -519,7 +519,7 @@ public class Zako : BattleUnit
                 angle = GetAim((Vector2)transform.position, playerManager.playerPosition.Value);
                 break;
             case EnemyData.Move.SideStaraight:
-                var z1 = UnityEngine.Random.Range(0, 1) + 1;
+                var z1 = UnityEngine.Random.Range(0, 2) + 1;
                 var t1 = Mathf.InverseLerp(0, enemyManager.enemyCreateCount, enemyManager.createIndex.Value);
                 if (z1 % 2 == 0)
                 {
@@ -527,7 +527,7 @@ public class Zako : BattleUnit
                 }
                 else
                 {
-                    angle = Mathf.Lerp(-120, 60, t1);
+                    angle = Mathf.Lerp(-120, -60, t1);
                 }
                 var offsetPos1 = SetStartPos(enemyManager.onePosition, 3, angle);
                 offsetPos1.y = enemyManager.onePosition.y;
@@ -538,6 +538,7 @@ public class Zako : BattleUnit
 
         }
         transform.eulerAngles = new Vector3(0f, 0f, angle);
+        startPos = transform.position;
     }
     public void SetBody(EnemyBodyType enemyBodyType)
     {
