@@ -135,6 +135,16 @@ public class EnergyTests : Play
     }
 
     [Fact]
+    public void LaneLineReturnsToItsOwnSizeAfterItsBoostPulse()
+    {
+        Battle(bulletLane);
+        Frames(30);
+        PM.boostAttack.Value = 1;                 // an attack boost while the ship is in the bullet lane
+        Frames(30);
+        Assert.Equal(0.25f, GameObject.Find("AttackLine").transform.localScale.y, 3); // closed again
+    }
+
+    [Fact]
     public void EveryHundredOfALaneBecomesItsBoostThatTheShotsShow()
     {
         Battle();

@@ -279,7 +279,8 @@ public class UIPositionActive : MonoBehaviour
                 }
                 scale = 0.25f * rate;
             }).
-            Append(lineObj.transform.DOScaleY(scale, duration / 2).SetEase(ease));
+            //戻り先（scale）はコールバックで決まるので、縮小開始時に読む
+            Append(DOTween.To(() => lineObj.transform.localScale.y - scale, v => lineObj.transform.localScale = new Vector3(lineObj.transform.localScale.x, scale + v, lineObj.transform.localScale.z), 0f, duration / 2).SetEase(ease));
         SEManager.Instance.Play("SE/Unuse/Multimedia Internet CD-Rom Flash Beep Low Pitch 20", 0.75f);
     }
 
