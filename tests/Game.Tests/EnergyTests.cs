@@ -145,6 +145,19 @@ public class EnergyTests : Play
     }
 
     [Fact]
+    public void ItemBeingDrawnInWhenTheLastRoundEndsCountsNothing()
+    {
+        Battle();                                 // the ship idles: auto-collect draws the drop in
+        DropItemManager.Instance.CreateEnergyItem(new Vector2(4, 3), new Vector2(4, 3));
+        Frames(10);
+        PM.gameState.Value = State.battleEnd;     // the last round's end: battleEnd, then result in the same frame
+        PM.gameState.Value = State.result;
+        Frames(60);
+        Assert.Empty(Items());
+        Assert.Equal(0, Pickups());
+    }
+
+    [Fact]
     public void EveryHundredOfALaneBecomesItsBoostThatTheShotsShow()
     {
         Battle();

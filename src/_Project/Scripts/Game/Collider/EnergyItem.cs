@@ -222,6 +222,10 @@ public class EnergyItem : MonoBehaviour
     void OnDisable()
     {
         move = false;
+        if (tween != null)
+        {
+            tween.Kill();
+        }
     }
 
     void OnDestroy()
