@@ -45,7 +45,7 @@ public class DropItemManager : SingletonMonoBehaviour<DropItemManager>
         Unit.gameObject.SetActive(true);
 
         float clampX = Mathf.Clamp(pos.x,min.x,max.x);
-        float clampY = Mathf.Clamp(from.y,min.y,max.y);
+        float clampY = Mathf.Clamp(pos.y,min.y,max.y);
         
         // 弾がアイテムがドロップした場所に行く
         Unit.transform.DOJump(new Vector2(clampX,clampY),1,1, 1).SetEase(Ease.Linear);
