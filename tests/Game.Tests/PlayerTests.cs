@@ -173,6 +173,17 @@ public class PlayerTests : Play
         Assert.False(PM.chaffAciton.Value);
     }
 
+    [Fact]
+    public void SizeSkillTakesItsUpgradedValueFromTheDatabase()
+    {
+        Battle();
+        var start = Ship.localScale;
+        SkillDatabase.Instance.AllSkills.Single(s => s.skillType == SkillType.PlayerSizeDown).skillValue = 0.5f; // upgraded from 0.75
+        ItemUnlockManager.Instance.Unlock(SkillType.PlayerSizeDown);
+        Frames(2);
+        Assert.Equal(start * 0.5f, Ship.localScale);
+    }
+
     /// <summary>Runs until the battle clock has drained ODTimer (2 a second over the charge, 1 to 5) and GameTimerSet ends
     /// OverDrive at 0: after the sweep's rise and 0.5 s, ODTime 5 takes 2.5 s, or 12.5 s on a full gauge of 5.</summary>
     static void EndOverDrive()

@@ -599,11 +599,11 @@ public class NewPlayerControler : SkillReactiveUnit
         switch (skill)
         {
             case SkillType.PlayerSizeDown:
-                ApplySizeDown();
+                ApplySizeDown(SingletonMonoBehaviour<SkillDatabase>.Instance.Value(skill));
                 break;
 
             case SkillType.PlayerSizeUp:
-                ApplySizeUp();
+                ApplySizeUp(SingletonMonoBehaviour<SkillDatabase>.Instance.Value(skill));
                 break;
         }
     }
