@@ -36,6 +36,7 @@ public class JustInpactSetText : MonoBehaviour
             .Where(a => a)
             .Subscribe(_ =>
             {
+                sequence?.Kill();
                 sequence             = DOTween.Sequence();
                 playerManager.inpactText = "迎撃";
                 var rate = 0.0f;
@@ -64,6 +65,7 @@ public class JustInpactSetText : MonoBehaviour
             {
                 playerManager.inpactText = "失敗";
                 var rate = 0.0f;
+                sequence?.Kill();
                 sequence = DOTween.Sequence();
                 sequence.Append(DOTween.To(() => rate, x => rate = x, 1, duration).
                     SetEase(ease).

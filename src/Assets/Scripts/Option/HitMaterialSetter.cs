@@ -50,7 +50,7 @@ public class HitMaterialSetter : MonoBehaviour
          hitAnimation =  DOVirtual.DelayedCall(0.75f, () =>
           {
               return;
-          }, true).SetEase(Ease.Linear).SetUpdate(false).SetLink(this.gameObject);
+          }, true).SetEase(Ease.Linear).SetUpdate(true).SetLink(this.gameObject);
     }
 
     private void OnDisable()

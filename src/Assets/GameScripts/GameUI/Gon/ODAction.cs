@@ -100,7 +100,7 @@ public class ODAction : MonoBehaviour
                         this.shield.SetActive(false);
                         ps.Stop();
                         this.objectRot.enabled = false;
-                        this.transform.DOLocalMove(Vector2.zero,openD).SetEase(closeEase).SetUpdate(true)
+                        this.transform.DOLocalMove(Vector2.zero,closeD).SetEase(closeEase).SetUpdate(true)
                         .OnUpdate(() =>{
                             this.shield.transform.position = this.transform.position;
                         })

@@ -101,8 +101,8 @@ public class BossAction : MonoBehaviour
         int patternCount = createCount;
         System.Action<long> action = (shotIndex) => {
             loopAngle += enemyManager.loopReverse ?
-                -shotAngle / patternCount
-                : shotAngle / patternCount;
+                -shotAngle / (float)patternCount
+                : shotAngle / (float)patternCount;
 
             KanKikuchi.AudioManager.SingletonMonoBehaviour<EnemyBulletPuttern>.Instance.CreateBullet((Vector2)transform.position, bulletType, shotCount, shotAngle, enemyCount, index, middleSize,
                 loopAngle, transform.eulerAngles.z-90);

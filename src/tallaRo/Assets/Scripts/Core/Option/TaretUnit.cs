@@ -244,6 +244,7 @@ public class TaretUnit : MonoBehaviour
 
             return Disposable.Create(() => tween?.Kill(false));
         })
+        .LastOrDefault()
         .Delay(System.TimeSpan.FromSeconds(1.0))
         .Subscribe(_ =>
         {
@@ -325,7 +326,7 @@ public class TaretUnit : MonoBehaviour
     }
     public Vector3 SetPos(Vector3 pos, float distance, float angle)
     {
-        Vector2 player = playerManager.playerPosition.Value;
+        Vector2 player = pos;
         float x = player.x + distance * Mathf.Cos(angle * Mathf.Deg2Rad);
         float y = player.y + distance * Mathf.Sin(angle * Mathf.Deg2Rad);
 
