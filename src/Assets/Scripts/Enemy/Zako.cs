@@ -411,7 +411,6 @@ public class Zako : BattleUnit
             SingletonMonoBehaviour<PlayerManager>.Instance.shotTarget.Value = SingletonMonoBehaviour<PlayerManager>.Instance.playerPosition.Value;
 
         }
-        startPos = transform.position;
     }
 
     public Vector2 SetStartPos(Vector2 pos, float distance, float angle)
