@@ -215,6 +215,7 @@ public class KeyBindingDisplay2 : MonoBehaviour
         {
             playerInput.onControlsChanged -= OnControlsChanged;
         }
+        disposables.Clear();
     }
 
     void OnDestroy()

@@ -34,6 +34,7 @@ public class LimitTimerSliderSet : MonoBehaviour
             .Subscribe((PlayerManager.GameState _) =>
             {
                 enabled = false;
+                material.SetFloat("_Slider", 0);
             })
             .AddTo(gameObject);
 

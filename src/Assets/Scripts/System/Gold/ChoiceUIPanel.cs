@@ -48,10 +48,8 @@ public class ChoiceUIPanel : MonoBehaviour
         {
             fadeSettings.targetImage = backgroundImage;
         }
-        if (fadeSettings.targetImage == null) { return; }
-        var baseMat = fadeSettings.targetImage.material;
-        if (baseMat == null) { return; }
-        if (fadeSettings.fadeMaterial == null)
+        var baseMat = fadeSettings.targetImage != null ? fadeSettings.targetImage.material : null;
+        if (fadeSettings.fadeMaterial == null && baseMat != null)
         {
             // 共有マテリアルを汚さないによって複製を自動生成
             fadeSettings.fadeMaterial = Instantiate(baseMat);

@@ -203,9 +203,11 @@ public class TaretUnit : MonoBehaviour
             .AddTo(disposables);
     }
 
+    private System.IDisposable visibility;
     private void SubscribeOptionCountVisibility()
     {
-        this.ObserveEveryValueChanged(_ => playerManager.createOption.Value)
+        visibility?.Dispose();
+        visibility = this.ObserveEveryValueChanged(_ => playerManager.createOption.Value)
             .Subscribe(count =>
             {
                 gameObject.SetActive(count - 1 >= transform.GetSiblingIndex());
