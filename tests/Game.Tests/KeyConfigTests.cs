@@ -90,6 +90,17 @@ public class KeyConfigTests : Play
     }
 
     [Fact]
+    public void PadsFirstPressOnTheClickedRebindButtonStartsAPadSession()
+    {
+        StartRebinding();                                               // clicked with the mouse: a keyboard session
+        for (int i = 0; i < 6; i++) Tap("<Keyboard>/escape");           // every step skipped
+        Assert.Equal("設定画面", Text("KeyInstructionText"));
+        Tap("<Gamepad>/buttonSouth");                                   // the pad's first press submits REBIND, still selected
+        Assert.Equal("攻撃ボタンのキーを入力してください", Text("KeyInstructionText"));
+        Assert.DoesNotContain("Exception", log.ToString());             // the focus restore waits for the EventSystem
+    }
+
+    [Fact]
     public void DisplaysShowBindingsAndFollowThePad()
     {
         Frames(2);

@@ -56,6 +56,7 @@ public class GamepadFocusManager : SingletonMonoBehaviour<GamepadFocusManager>
 
     private void RestoreFocus()
     {
+        if (EventSystem.current == null) return;
         if (EventSystem.current.currentSelectedGameObject != null &&
             IsValidSelectable(EventSystem.current.currentSelectedGameObject))
         {
