@@ -49,10 +49,10 @@ public class SaveManager : MonoBehaviour
     {
         int maxCount = 10;
         string key = Key.ToString();
-        // 1. 既存リストをロード（なければ空リスト）
+        // 既存リストをロード（なければ空リスト）
         var list = ES3.Load<List<string>>(key, new List<string>()) ?? new List<string>();
 
-        // 2. 新データを JSON に変換して追加
+        // 新データを JSON に変換して追加
         string jsonData = JsonUtility.ToJson(userData);
 
         if (string.IsNullOrEmpty(jsonData))
@@ -73,7 +73,7 @@ public class SaveManager : MonoBehaviour
             list.RemoveRange(0, list.Count - maxCount);
         }
 
-        // 4. 上書き保存
+        // 上書き保存
         ES3.Save(key, list);
     }
 }

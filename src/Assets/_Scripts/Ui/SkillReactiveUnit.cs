@@ -95,7 +95,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
         if (!_defaultSnapshot.HasValue) return;
 
         // =========================
-        // ① Raw状態に戻す
+        // Raw状態に戻す
         // =========================
         transform.localScale = _defaultSnapshot.Value.Scale;
 
@@ -104,7 +104,7 @@ public abstract class SkillReactiveUnit : MonoBehaviour
             restorer?.Invoke();
 
         // =========================
-        // ② スキル適用状態（extraItem確定状態）を再適用
+        // スキル適用状態（extraItem確定状態）を再適用
         // =========================
         foreach (var skill in _activeSkills.ToList())
             ReapplySkillEffect(skill);

@@ -128,7 +128,7 @@ public class SkillSelectionUI : MonoBehaviour
 
     private IEnumerator PlayEntrySequence(int displayCount)
     {
-        // ①【ボタン無効化】登場中はボタンを無効化して誤クリックを防ぐ
+        // 【ボタン無効化】登場中はボタンを無効化して誤クリックを防ぐ
         for (int i = 0; i < displayCount; i++)
         {
             ChoiceUIPanel panel = choicePanels[i];
@@ -142,7 +142,7 @@ public class SkillSelectionUI : MonoBehaviour
             }
         }
 
-        // ②【スライドアニメ】
+        // 【スライドアニメ】
         List<Subject<UniRx.Unit>> slideComplete = new List<Subject<UniRx.Unit>>();
         for(int i = 0; i < displayCount; i++)
         {
@@ -171,7 +171,7 @@ public class SkillSelectionUI : MonoBehaviour
             yield return Observable.WhenAll(slideComplete).ToYieldInstruction();
         }
 
-        // ③【マスクフェードアウト】全パネルのDescriptionを表示 → マスクを開く
+        // 【マスクフェードアウト】全パネルのDescriptionを表示 → マスクを開く
         // ★ 全マスクを同時にフェードアウト
         IEnumerable<Subject<UniRx.Unit>> maskList = choicePanels
             .Take(displayCount)
@@ -219,7 +219,7 @@ public class SkillSelectionUI : MonoBehaviour
             yield return Observable.WhenAll(maskList).ToYieldInstruction();
         }
 
-        // ④【ボタン有効化】登場アニメーション完了後にボタンを有効化
+        // 【ボタン有効化】登場アニメーション完了後にボタンを有効化
         for (int i = 0; i < displayCount; i++)
         {
             ChoiceUIPanel panel = choicePanels[i];
@@ -233,7 +233,7 @@ public class SkillSelectionUI : MonoBehaviour
             }
         }
 
-        // ④.5【パネルNav】表示されているパネルのナビゲーションを設定（フォールバック）
+        // 【パネルNav】表示されているパネルのナビゲーションを設定（フォールバック）
         SetupSkillPanelNavigation(displayCount);
 
         // アニメーション完了後にGamepadFocusManagerを強制更新（スキルパネルのフォーカスを確保）
@@ -320,7 +320,6 @@ public class SkillSelectionUI : MonoBehaviour
             }
         }
 
-        // UpdateDisplay内のリロール処理の直後
         if (rerollIndex.HasValue && GamepadFocusManager.Instance.IsGamepadActive)
         {
             // リロールしたパネルのボタンを取得
