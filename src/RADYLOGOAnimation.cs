@@ -147,19 +147,14 @@ public class RADYLOGOAnimation : MonoBehaviour
                 //breakTextアニメーション起動
                 if (objType == AnimationObj.StanText)
                 {
-                    string coment1, coment2;
                     if (bgImage == null)
                     {
-                        coment1 = "BREAK";
-                        coment2 = "SHIELD";
-                        BreakTextAnimation(coment1, coment2);
+                        BreakTextAnimation("BREAK", "SHIELD");
                     }
                     else
                     {
                         //breakTextアニメーション起動
-                        coment1 = "BREAK";
-                        coment2 = "SHIELD";
-                        ShieldBreakAndImageTextAnimation(coment1, coment2);
+                        ShieldBreakAndImageTextAnimation("BREAK", "SHIELD");
                     }
                 }
 
@@ -864,8 +859,7 @@ public class RADYLOGOAnimation : MonoBehaviour
 
         float rate = startChar;
 
-        float scale = 110;
-        text.fontSize = scale;
+        text.fontSize = 110;
 
         text.text = st;
         rate = -40;

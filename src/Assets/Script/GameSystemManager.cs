@@ -83,8 +83,6 @@ public class GameSystemManager : MonoBehaviour
 
     public void CalculateDamage()
     {
-        int damege = playerManager.baseAttack.Value * (playerManager.boostAttack.Value + 1)/100;
-
-        playerManager.damage.Value=damege;
+        playerManager.damage.Value = playerManager.baseAttack.Value * (playerManager.boostAttack.Value + 1)/100;
     }
 }

@@ -23,8 +23,7 @@ public class GamePauseUI : MonoBehaviour
                     canvas.DOFade(1, 1.0f).From(0).SetUpdate(true).OnUpdate(() =>
                     {
                         var re = rect.anchoredPosition;
-                        var aa = Mathf.Lerp(-140, 75, canvas.alpha);
-                        re.y = aa;
+                        re.y = Mathf.Lerp(-140, 75, canvas.alpha);
                         rect.anchoredPosition = re;
                     });
                 }

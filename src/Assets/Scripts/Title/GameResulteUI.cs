@@ -66,8 +66,7 @@ public class GameResulteUI : MonoBehaviour
                     canvas.DOFade(1, 1).From(0).OnUpdate(() => 
                     {
                         var anc = rect.anchoredPosition;
-                        var py = Mathf.Lerp(-140,75,canvas.alpha);
-                        anc.y = py;
+                        anc.y = Mathf.Lerp(-140,75,canvas.alpha);
                         rect.anchoredPosition = anc;
                         }
                     ).OnComplete(() =>
