@@ -253,10 +253,10 @@ public class GameTimerSet : MonoBehaviour
             .Subscribe(a =>
             {
                 // ゲーム速度に応じたカットオフ周波数を計算
-                float targetTime = Mathf.Lerp(1000, targetCutoffFrequency, a);
+                float cutoffFrequency = Mathf.Lerp(1000, targetCutoffFrequency, a);
 
                 // 音響ミキサーのカットオフ周波数を設定
-                mixer.SetFloat(cutoffParameterName, targetTime);
+                mixer.SetFloat(cutoffParameterName, cutoffFrequency);
             })
             .AddTo(this.gameObject);
 
@@ -290,7 +290,7 @@ public class GameTimerSet : MonoBehaviour
                 .Subscribe(_ =>
                 {
                     //////「過剰消費と円弧の大きさを増やす」
-                    int multy = (int)Mathf.Clamp(playerManager.chaff.Value, 1, 5);
+                    int multy = Mathf.Clamp(playerManager.chaff.Value, 1, 5);
                     playerManager.ODTimer.Value -= Time.deltaTime * 2 * playerManager.gameSpeed / multy;
 
                     float per = Mathf.InverseLerp(playerManager.ODTime.Value, playerManager.ODTime.Value - 1, playerManager.ODTimer.Value);
