@@ -210,7 +210,7 @@ public class GameLevelSetter : MonoBehaviour
     {
         if (0 < BossHPBase)
         {
-            SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value = SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value = CalculateBossMaxHP(playerManager.takeDownCount.Value, playerManager.gameMaxTake.Value, finalHp, BossHPBase);
+            SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value = CalculateBossMaxHP(playerManager.takeDownCount.Value, playerManager.gameMaxTake.Value, finalHp, BossHPBase);
         }
         SingletonMonoBehaviour<EnemyManager>.Instance.bossHP.Value = SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value;
         SingletonMonoBehaviour<EnemyManager>.Instance.MaxShield.Value = SetRatioValued(SingletonMonoBehaviour<EnemyManager>.Instance.bossMaxHP.Value, playerManager.takeDownCount.Value, playerManager.gameMaxTake.Value, 50, 22, 13, 0.5f);
