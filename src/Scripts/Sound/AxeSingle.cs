@@ -22,9 +22,8 @@ public class AxeSingle : MonoBehaviour
         time+=Time.deltaTime/10;
 
 
-        Vector3 v35 = Vector3.Lerp(this.hitPos, this.center,time);
-        Vector3 v36 = Vector3.Lerp(this.center, this.target,time);
-        Vector3 v37 = Vector3.Lerp(v35, v36, time);
-        base.transform.position = v37;
+        Vector3 hitToCenter = Vector3.Lerp(this.hitPos, this.center,time);
+        Vector3 centerToTarget = Vector3.Lerp(this.center, this.target,time);
+        base.transform.position = Vector3.Lerp(hitToCenter, centerToTarget, time);
     }
 }
