@@ -62,7 +62,7 @@ public class GameScorePanel : MonoBehaviour
             .Subscribe(_ => { SetScore(action._moveAction.ReadValue<Vector2>().x, action._moveAction.ReadValue<Vector2>().y); })
             .AddTo(gameObject);
         this.ObserveEveryValueChanged(_ => level)
-            .Subscribe(a => { GrokLoadUserData(a); })
+            .Subscribe(a => { LoadAndShowUserData(a); })
             .AddTo(gameObject);
 
         this.ObserveEveryValueChanged(_ => action._parryAction.WasPressedThisFrame())
@@ -155,7 +155,7 @@ public class GameScorePanel : MonoBehaviour
         }
     }
 
-    public void GrokLoadUserData(PlayerManager.Gamelevel Key)
+    public void LoadAndShowUserData(PlayerManager.Gamelevel Key)
     {
         string key = Key.ToString();
 
