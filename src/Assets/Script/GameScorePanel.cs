@@ -223,10 +223,7 @@ public class GameScorePanel : MonoBehaviour
 
     UserData.ScoreRank SetRankEnum(int number)
     {
-        int rankCount = System.Enum.GetNames(typeof(UserData.ScoreRank)).Length;
-
-        UserData.ScoreRank rank = (UserData.ScoreRank)System.Enum.ToObject(typeof(UserData.ScoreRank), number);
-        return rank;
+        return (UserData.ScoreRank)System.Enum.ToObject(typeof(UserData.ScoreRank), number);
     }
 
     public void OpenPanel()
@@ -316,7 +313,7 @@ public class GameScorePanel : MonoBehaviour
         float totalSeconds = data.Sum(x => x.stageTime == 0 ? 180 : x.stageTime); // 総実行秒数
         float totalPenalty = data.Sum(x => x.hitPenaTime);       // 総ペナルティ時間
 
-        userData.hitParSeconds = (totalSeconds != 0)?(float)totalPenalty / totalSeconds * 100: 0; // 被弾割合(%)
+        userData.hitParSeconds = (totalSeconds != 0)?totalPenalty / totalSeconds * 100: 0; // 被弾割合(%)
 
         int rankCount = System.Enum.GetNames(typeof(UserData.ScoreRank)).Length;
         // 完全にランダムな値を返す
