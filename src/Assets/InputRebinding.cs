@@ -151,10 +151,10 @@ public class InputRebinding : MonoBehaviour
         _parryImage.enabled = false;
 
         // 説明文の状態を監視（UniRx版）
-        var apply = _isWaitingForMove
+        var isRebinding = _isWaitingForMove
             .CombineLatest(_isWaitingForFire, _isWaitingForParry, (move, fire, parry) => move || fire || parry);
 
-        apply.SkipWhile(rebinding => !rebinding)
+        isRebinding.SkipWhile(rebinding => !rebinding)
              .TakeWhile(rebinding => rebinding)
              .SelectMany(_ => _isWaitingForMove
                  .CombineLatest(_isWaitingForFire, _isWaitingForParry, _currentRebindingDirection,
@@ -181,7 +181,7 @@ public class InputRebinding : MonoBehaviour
              .AddTo(_disposables);
 
         // リバインド完了時に説明文を「設定画面」に
-        apply.Where(rebinding => !rebinding)
+        isRebinding.Where(rebinding => !rebinding)
              .Subscribe(_ =>
              {
                  // 各テキストの出力状態を更新
