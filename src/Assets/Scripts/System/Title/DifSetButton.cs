@@ -28,9 +28,8 @@ public class DifSetButton : MonoBehaviour
         {
             var spa = GLG.spacing;
             var rate = -GLG.cellSize.x;
-            float y = spacing;
             //右移動
-            DOTween.To(() => rate, x => rate = x, y, 0.8f).SetEase(Ease.InSine).OnUpdate(() => { spa.x = rate; GLG.spacing = spa; }).OnComplete(() => { playerManager.gameState.Value = PlayerManager.GameState.difSelecter; });
+            DOTween.To(() => rate, x => rate = x, spacing, 0.8f).SetEase(Ease.InSine).OnUpdate(() => { spa.x = rate; GLG.spacing = spa; }).OnComplete(() => { playerManager.gameState.Value = PlayerManager.GameState.difSelecter; });
         }).AddTo(this.gameObject);
     }
     public void SetAnimation()
@@ -63,9 +62,8 @@ public class DifSetButton : MonoBehaviour
                 playerManager.gameState.Value = PlayerManager.GameState.startSelecter;
                 var spa = GLG.spacing;
                 var rate = this.spacing;
-                float y = -GLG.cellSize.x;
                 //ここ実質元の位置に返すアニメーションだからこれでいい
-                DOTween.To(() => rate, x => rate = x, y, 0.8f).SetEase(Ease.InSine).OnUpdate(() => { spa.x = rate; GLG.spacing = spa; });
+                DOTween.To(() => rate, x => rate = x, -GLG.cellSize.x, 0.8f).SetEase(Ease.InSine).OnUpdate(() => { spa.x = rate; GLG.spacing = spa; });
                 break;
         }
     }
