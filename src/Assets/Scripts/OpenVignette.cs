@@ -45,11 +45,9 @@ public class OpenVignette: MonoBehaviour {
                DOTween.To(() => rate, x => rate = x, 1f, 1.5f)
                .SetEase(Ease.Linear)
                .OnUpdate(()=> {
-                   var x=Mathf.Lerp(0,forcusDistance,rate);
-                   var color= Mathf.Lerp(0,postExpose,rate);
-                   depthOf.focusDistance.value = x;
+                   depthOf.focusDistance.value = Mathf.Lerp(0,forcusDistance,rate);
                    vignette.intensity.value= rate;
-                   colorAdjustments.postExposure.value= color;
+                   colorAdjustments.postExposure.value= Mathf.Lerp(0,postExpose,rate);
                });
            }).AddTo(gameObject);
 
@@ -60,11 +58,9 @@ public class OpenVignette: MonoBehaviour {
               DOTween.To(() => rate, x => rate = x, 0f, 0.5f)
               .SetEase(Ease.Linear).
               OnUpdate(()=> {
-                  var x=Mathf.Lerp(0,forcusDistance,rate);
-                  var color= Mathf.Lerp(0,postExpose,rate);
-                  depthOf.focusDistance.value = x;
+                  depthOf.focusDistance.value = Mathf.Lerp(0,forcusDistance,rate);
                   vignette.intensity.value= rate;
-                  colorAdjustments.postExposure.value= color;
+                  colorAdjustments.postExposure.value= Mathf.Lerp(0,postExpose,rate);
               });
           }).AddTo(gameObject);
        

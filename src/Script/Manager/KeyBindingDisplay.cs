@@ -190,9 +190,7 @@ public class KeyBindingDisplay : MonoBehaviour
 
         text.text = ""; // テキストをクリア
 
-        string keyText = GetBindingDisplayString(action, scheme);
-
-        text.text = $"{actionName}: {keyText}";
+        text.text = $"{actionName}: {GetBindingDisplayString(action, scheme)}";
     }
 
     private string GetBindingDisplayString(InputAction action, string scheme)

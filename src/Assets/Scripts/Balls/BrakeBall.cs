@@ -91,8 +91,7 @@ public class BrakeBall : MonoBehaviour
     public float GetAim(Vector2 from, Vector2 to)
     {
         var dv = to.x - from.x;
-        var angle = Mathf.Atan2(to.y - from.y, dv) * Mathf.Rad2Deg;
-        return angle;
+        return Mathf.Atan2(to.y - from.y, dv) * Mathf.Rad2Deg;
     }
     #endregion
 }

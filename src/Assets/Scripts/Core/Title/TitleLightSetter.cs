@@ -31,10 +31,8 @@ public class TitleLightSetter : MonoBehaviour
                     .SetEase(Ease.InSine)
                     .OnUpdate(() =>
                     {
-                        float titleInten = Mathf.Lerp(titleInsanity, 0, rate);
-                        float battleInten = Mathf.Lerp(0, battleInsanity, rate);
-                        mainLight.intensity = titleInten;
-                        battlLight.intensity = battleInten;
+                        mainLight.intensity = Mathf.Lerp(titleInsanity, 0, rate);
+                        battlLight.intensity = Mathf.Lerp(0, battleInsanity, rate);
                     })
                .OnComplete(() =>
                {

@@ -164,9 +164,7 @@ public class DanmakuTest : MonoBehaviour
 
         float y = to.y - from.y;
 
-        float angle = Mathf.Atan2(y, x) * Mathf.Rad2Deg;
-
-        return angle;
+        return Mathf.Atan2(y, x) * Mathf.Rad2Deg;
     }
     #endregion
 
