@@ -64,7 +64,7 @@ public class UINavigationBuilder : MonoBehaviour
             int currentGroup = i / buttonsPerGroup;
             int positionInGroup = i % buttonsPerGroup;
 
-            // --- 1. 上下の接続 ---
+            // --- 上下の接続 ---
             if (positionInGroup == 0) // グループの先頭（「はい」ボタン）
             {
                 nav.selectOnDown = (positionInGroup + 1 < buttonsPerGroup && i + 1 < buttons.Count) ? buttons[i + 1] : null;
@@ -76,7 +76,7 @@ public class UINavigationBuilder : MonoBehaviour
                 nav.selectOnDown = loopVertical ? buttons[i - positionInGroup] : downTarget;
             }
 
-            // --- 2. 左右の接続 (グループ内でループ) ---
+            // --- 左右の接続 (グループ内でループ) ---
             if (positionInGroup == 0)
             {
                 int prevGroup = (currentGroup - 1 + groupCount) % groupCount;
