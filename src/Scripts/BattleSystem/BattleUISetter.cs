@@ -53,18 +53,18 @@ public class BattleUISetter : MonoBehaviour
                 break;
         }
     }
-    public void SetObserver(string addText,ReactiveProperty<int> reactive, int basePoint = 0, string piliodText = "")
+    public void SetObserver(string addText,ReactiveProperty<int> reactive, int basePoint = 0, string suffixText = "")
     {
         reactive
             .ObserveEveryValueChanged(a => a.Value)
-            .Subscribe(a => text.text = addText + (a+ basePoint) + piliodText)
+            .Subscribe(a => text.text = addText + (a+ basePoint) + suffixText)
             .AddTo(this.gameObject);
     }
-    public void SetObserverMulty(string addText, ReactiveProperty<int> reactive, float multy = 0, float basePoint = 0,string piliodText = "")
+    public void SetObserverMulty(string addText, ReactiveProperty<int> reactive, float multy = 0, float basePoint = 0,string suffixText = "")
     {
         reactive
             .ObserveEveryValueChanged(a => a.Value)
-            .Subscribe(a => text.text = addText + ((a + basePoint)* multy) + piliodText)
+            .Subscribe(a => text.text = addText + ((a + basePoint)* multy) + suffixText)
             .AddTo(this.gameObject);
     }
 }
