@@ -375,9 +375,9 @@ public class NewPlayerControler : SkillReactiveUnit
     public void EndAnimation()
     {
         Vector2 sourcePosition = this.transform.position; // 現在の位置を移動元とする
-        Vector2 downPosition = action.playerInput.camera.ViewportToWorldPoint(new Vector2(0.5f, 1.3f));     //画面上部の移動先
+        Vector2 upPosition = action.playerInput.camera.ViewportToWorldPoint(new Vector2(0.5f, 1.3f));     //画面上部の移動先
 
-        this.transform.DOMove(downPosition, startDuration)
+        this.transform.DOMove(upPosition, startDuration)
             .SetEase(Ease.InExpo)
             .From(sourcePosition,true)
             .OnUpdate(() => { playerManager.playerPosition.Value = transform.position; })
@@ -468,9 +468,9 @@ public class NewPlayerControler : SkillReactiveUnit
     {
         //弾幕ーーーーーーーーーーーーーーーーーーーーーーーーー
         particleSystem.Play();
-        ParticleSystem.ShapeModule go = particleSystem.shape;
-        ParticleSystem.MainModule banana = particleSystem.main;
-        banana.loop = true;
+        ParticleSystem.ShapeModule shape = particleSystem.shape;
+        ParticleSystem.MainModule main = particleSystem.main;
+        main.loop = true;
 
 
         float rate = 0.0f;
@@ -486,9 +486,9 @@ public class NewPlayerControler : SkillReactiveUnit
             .From(0,true)
             .OnUpdate(() =>
             {
-                go.radius = rate;
+                shape.radius = rate;
             })
-            .OnComplete(() => { banana.loop = false; });
+            .OnComplete(() => { main.loop = false; });
     }
 
     public void CreateBullet(PlayerManager.BulletType bulletType)
@@ -632,7 +632,7 @@ public class NewPlayerControler : SkillReactiveUnit
                 {
                     playerManager.OverDrive.Value = true;
                     playerManager.ODTimer.Value = playerManager.ODTime.Value;
-                    playerManager.ODPosition.Value = (Vector2)transform.position;
+                    playerManager.ODPosition.Value = transform.position;
                     ScalePS(jumming);
                     jumming2.Play();
                 }
@@ -669,7 +669,7 @@ public class NewPlayerControler : SkillReactiveUnit
             {
                 playerManager.OverDrive.Value = true;
                 playerManager.ODTimer.Value = playerManager.ODTime.Value;
-                playerManager.ODPosition.Value = (Vector2)transform.position;
+                playerManager.ODPosition.Value = transform.position;
                 ScalePS(jumming);
                 jumming2.Play();
                 PlayerChargeReset();
