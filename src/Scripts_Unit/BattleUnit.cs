@@ -92,7 +92,6 @@ public abstract class BattleUnit : SkillReactiveUnit
         return 0.5f; // その他はデフォルト
     }
 
-    // 2. 副作用のある処理は明示的な「削除メソッド」に隔離する
     private bool IsInRange(Collider2D target)
     {
         float dist = Vector2.Distance(collider2d.bounds.center, target.bounds.center);
@@ -100,7 +99,7 @@ public abstract class BattleUnit : SkillReactiveUnit
         return dist <= threshold;
     }
 
-    // 3. HashSetを安全に更新する
+    // HashSetを安全に更新する
     private void RemoveOutOfRangeTargets()
     {
         // HashSet.RemoveWhere を使って安全に削除的イテレーションを行う
