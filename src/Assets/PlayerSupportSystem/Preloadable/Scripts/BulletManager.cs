@@ -113,8 +113,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
 
         // ポジションを指定
         var value = SetPos(pos, angle);
-        var transform = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
-        unit.transform.eulerAngles = transform;
+        unit.transform.eulerAngles = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
 
         unit.transform.position = value;
 
@@ -157,8 +156,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
             value = pos;
         }
 
-        var transform = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
-        unit.transform.eulerAngles = transform;
+        unit.transform.eulerAngles = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
         unit.transform.position = value;
 
         unit.ObjectPlay(_threeWayPool.Return);
@@ -173,8 +171,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
             var unit = _hormingPool.Rent();
             // ポジションを指定
             var value = SetPos(pos, angle);
-            var transform = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
-            unit.transform.eulerAngles = transform;
+            unit.transform.eulerAngles = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
 
             unit.transform.position = value;
 
@@ -204,8 +201,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
 
         // ポジションを指定
         var value = SetPos(pos, angle);
-        var transform = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
-        unit.transform.eulerAngles = transform;
+        unit.transform.eulerAngles = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
 
         unit.transform.position = value;
 
@@ -220,8 +216,7 @@ public class BulletManager : SingletonMonoBehaviour<BulletManager>
 
         // ポジションを指定
         var value = SetPos(pos, angle);
-        var transform = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
-        unit.transform.eulerAngles = transform;
+        unit.transform.eulerAngles = new Vector3(0, 0, unit.transform.eulerAngles.z + angle);
 
         unit.transform.position = value;
 
