@@ -14,11 +14,10 @@ public class EnemyBulletPuttern : SingletonMonoBehaviour<EnemyBulletPuttern>
         //生成数が１なら通常バレットを放つ
         if(count <= 1)
         {
-            var tAngle = targetAngle;
             //画面に出現する角度　弾の開始位置
             
-            if (middleSize)       { BulletManager.Instance.EnemyNormalMiddleBullet(pos,tAngle); }
-            else                  { BulletManager.Instance.EnemyNormalBullet(pos, tAngle); }
+            if (middleSize)       { BulletManager.Instance.EnemyNormalMiddleBullet(pos,targetAngle); }
+            else                  { BulletManager.Instance.EnemyNormalBullet(pos, targetAngle); }
             return;
         }
 
