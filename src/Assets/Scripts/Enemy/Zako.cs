@@ -171,7 +171,7 @@ public class Zako : BattleUnit
                         aimAngle = -90;
                         break;
                     case EnemyData.Move.delayLock:
-                        aimAngle = GetAim((Vector2)transform.position, playerManager.playerPosition.Value);
+                        aimAngle = GetAim(transform.position, playerManager.playerPosition.Value);
                         break;
                 }
                 var z = Mathf.Lerp(angle, aimAngle, rate);
@@ -415,9 +415,8 @@ public class Zako : BattleUnit
 
     public Vector2 SetStartPos(Vector2 pos, float distance, float angle)
     {
-        float range = distance;
-        float x = pos.x + range * Mathf.Cos(angle * Mathf.Deg2Rad);
-        float y = pos.y + range * Mathf.Sin(angle * Mathf.Deg2Rad);
+        float x = pos.x + distance * Mathf.Cos(angle * Mathf.Deg2Rad);
+        float y = pos.y + distance * Mathf.Sin(angle * Mathf.Deg2Rad);
         pos = new Vector2(x, y);
         return pos;
     }
@@ -440,12 +439,12 @@ public class Zako : BattleUnit
     }
     public float SetDistance()
     {
-        var angle = GetAim((Vector2)transform.position, playerManager.playerPosition.Value);
+        var angle = GetAim(transform.position, playerManager.playerPosition.Value);
         angle = Mathf.Repeat(angle, 360f);
         var center = (Vector2)transform.position;
         center.x += (collider2d.bounds.extents.x + collider2d.offset.x) * Mathf.Cos(angle * Mathf.Deg2Rad);
         center.y += (collider2d.bounds.extents.y + collider2d.offset.y) * Mathf.Sin(angle * Mathf.Deg2Rad);
-        return Mathf.Round((float)System.MathF.Sqrt((center - (Vector2)playerManager.playerPosition.Value).sqrMagnitude) * 10) / 10;
+        return Mathf.Round(System.MathF.Sqrt((center - playerManager.playerPosition.Value).sqrMagnitude) * 10) / 10;
     }
     public void DropEnergy(int count = 1)
     {
@@ -469,7 +468,7 @@ public class Zako : BattleUnit
                 break;
             case EnemyData.Move.lockon:
                 pos = UnityEngine.Random.Range(1.5f, 5f);
-                angle = GetAim((Vector2)transform.position, playerManager.playerPosition.Value);
+                angle = GetAim(transform.position, playerManager.playerPosition.Value);
                 transform.position = SetStartPos(enemyManager.onePosition, 0, 0);
                 break;
             case EnemyData.Move.BossCenterPos:
@@ -515,7 +514,7 @@ public class Zako : BattleUnit
                 }
 
                 transform.position = SetStartPos(enemyManager.boss.transform.position, 3, angle);
-                angle = GetAim((Vector2)transform.position, playerManager.playerPosition.Value);
+                angle = GetAim(transform.position, playerManager.playerPosition.Value);
                 break;
             case EnemyData.Move.SideStaraight:
                 var z1 = UnityEngine.Random.Range(0, 2) + 1;
