@@ -92,7 +92,7 @@ public class BossAction : MonoBehaviour
                 .Where(_ => !enemyManager.stan.Value)
                 .Where(_ => !playerManager.GamePause)
                 .Select(_ => UnityEngine.Time.unscaledDeltaTime)
-                .Scan(0f, (acc, dt) => acc + (float)dt)
+                .Scan(0f, (acc, dt) => acc + dt)
                 .SkipWhile(t => t < dueTime.TotalSeconds)
                 .Select(t => (long)((t - dueTime.TotalSeconds) / period.TotalSeconds))
                 .DistinctUntilChanged();
@@ -104,7 +104,7 @@ public class BossAction : MonoBehaviour
                 -shotAngle / (float)patternCount
                 : shotAngle / (float)patternCount;
 
-            KanKikuchi.AudioManager.SingletonMonoBehaviour<EnemyBulletPuttern>.Instance.CreateBullet((Vector2)transform.position, bulletType, shotCount, shotAngle, enemyCount, index, middleSize,
+            KanKikuchi.AudioManager.SingletonMonoBehaviour<EnemyBulletPuttern>.Instance.CreateBullet(transform.position, bulletType, shotCount, shotAngle, enemyCount, index, middleSize,
                 loopAngle, transform.eulerAngles.z-90);
         };
 
@@ -121,7 +121,7 @@ public class BossAction : MonoBehaviour
             });
         }
 
-        timer = RepeatTimer((long)createCount).RepeatSafe().Subscribe().AddTo(disposables);
+        timer = RepeatTimer(createCount).RepeatSafe().Subscribe().AddTo(disposables);
     }
 
     /// <summary>
