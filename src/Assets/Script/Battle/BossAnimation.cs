@@ -357,7 +357,7 @@ public class BossAnimation : MonoBehaviour
                 break;
 
             case BossState.Charge:
-                Vector3 targetWorldPosition = (Vector3)SingletonMonoBehaviour<PlayerManager>.Instance.playerPosition.Value;
+                Vector3 targetWorldPosition = SingletonMonoBehaviour<PlayerManager>.Instance.playerPosition.Value;
                 targetWorldPosition.z = 0f;
 
                 float minYWorld = GetWorldPosFromViewport(new Vector3(0f, 0.2f, 0f)).y;
@@ -541,8 +541,7 @@ public class BossAnimation : MonoBehaviour
         {
             action = SingletonMonoBehaviour<GameAction>.Instance;
         }
-        Vector3 viewportBuffer = action.playerInput.camera.ViewportToWorldPoint(new Vector3(0.5f, 1.5f, 0f));
-        transform.position = viewportBuffer;
+        transform.position = action.playerInput.camera.ViewportToWorldPoint(new Vector3(0.5f, 1.5f, 0f));
     }
 
     public void StartAnimation()
