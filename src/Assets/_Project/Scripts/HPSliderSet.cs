@@ -47,8 +47,7 @@ public class HPSliderSet : MonoBehaviour
             .Where(_ => set)
             .Subscribe(a =>
             {
-                var rate = Mathf.InverseLerp(0, enemyManager.bossMaxHP.Value, a);
-                image.fillAmount = rate;
+                image.fillAmount = Mathf.InverseLerp(0, enemyManager.bossMaxHP.Value, a);
             }).AddTo(this.gameObject);
 
         this.ObserveEveryValueChanged(_ => enemyManager.stan.Value)
@@ -64,8 +63,7 @@ public class HPSliderSet : MonoBehaviour
             .Where(_ =>  !enemyManager.stan.Value)
             .Subscribe(a =>
             {
-                var rate = Mathf.InverseLerp(0, enemyManager.MaxShield.Value, a);
-                material.SetFloat("_Slider", rate);
+                material.SetFloat("_Slider", Mathf.InverseLerp(0, enemyManager.MaxShield.Value, a));
             }).AddTo(this.gameObject);
 
         this.ObserveEveryValueChanged(_ => SingletonMonoBehaviour<PlayerManager>.Instance.gameState.Value)
