@@ -387,8 +387,7 @@ public class TaretUnit : MonoBehaviour
                             player.y += distance;
                             addAim = GetAim(player, pos) + 90;
                         }
-                        float smoothAngle = addAim + bulletAngle;
-                        bulletManager.SpThreeWayBullet(pos, smoothAngle); 
+                        bulletManager.SpThreeWayBullet(pos, addAim + bulletAngle); 
                     }
                     else
                     {
@@ -401,8 +400,7 @@ public class TaretUnit : MonoBehaviour
                             player.y += distance;
                             addAim = GetAim(player, pos) + 90;
                         }
-                        float smoothAngle = addAim + bulletAngle;
-                        bulletManager.SpThreeWayBullet(pos, smoothAngle); 
+                        bulletManager.SpThreeWayBullet(pos, addAim + bulletAngle); 
                     }
 
 
