@@ -82,8 +82,6 @@ public class LockOnMark : MonoBehaviour
     //LockOn時のアニメーション
     public void LockOnAnimation(float duration = 3)
     {
-        var c = Color.white;
-        c.a = 0;
         tween = transform.DOShakePosition(duration,shufflePower,3,5f,false,true).SetEase(Ease.OutSine).OnComplete(() => {
             SEManager.Instance.Play("SE/Lockpipipi",0.5f);
             playerManager.fireCountDown.Value = true;
@@ -97,8 +95,6 @@ public class LockOnMark : MonoBehaviour
     }
     private void OnDisable()
     {
-        var c = Color.white;
-        c.a = 0;
         sprite.color = Color.white;
         if(tween != null) tween.Kill();
         start = SetStartPos(playerManager.playerPosition.Value);
