@@ -25,7 +25,7 @@ public class ShieldAction : MonoBehaviour
     [SerializeField] float matsScale = 0.49f;
 
     Tween tween;
-    Tween tween3;
+    Tween resetTween;
     Sequence sequence;
     public float interval;
     private void Awake()
@@ -43,7 +43,7 @@ public class ShieldAction : MonoBehaviour
         {
             if (tween != null) tween.Kill();
             if (sequence != null) sequence.Kill();
-            if (tween3 != null) tween3.Kill();
+            if (resetTween != null) resetTween.Kill();
             float parieDuration = duration;
             float newinterval = interval;
             float parieDelay = delay;
@@ -108,7 +108,7 @@ public class ShieldAction : MonoBehaviour
     {
         float matsTime = matsScale;
 
-        tween3 = DOTween.To(() => matsTime, x => matsTime = x, resetScale, duration).OnUpdate(() =>
+        resetTween = DOTween.To(() => matsTime, x => matsTime = x, resetScale, duration).OnUpdate(() =>
         {
             shieldFrame.material.SetFloat("_Scale", matsTime);
         }).SetEase(Ease.Linear).OnComplete(() =>
