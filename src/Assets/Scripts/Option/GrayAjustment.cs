@@ -14,9 +14,6 @@ public class GrayAjustment : MonoBehaviour
     {
         volume.profile.TryGet<ColorAdjustments>(out colorAdjustments);
 
-        //============
-        //カラチャン追加
-        //============
         if (volume == null)
         {
            Debug.Log("nulll depth");
@@ -27,7 +24,7 @@ public class GrayAjustment : MonoBehaviour
     {
         this.ObserveEveryValueChanged(_ => SingletonMonoBehaviour<PlayerManager>.Instance.inpactAttack.Value)
                     .Where(a => a)
-                    .Delay(System.TimeSpan.FromSeconds((double)0.65f))
+                    .Delay(System.TimeSpan.FromSeconds(0.65f))
                     .Subscribe(_ =>
                     {
                         colorAdjustments.active = true;
