@@ -61,8 +61,7 @@ public class ImpactDamageUISetter : MonoBehaviour
                 rate = 0;
                 for (int i = 0; i < texts.Count; i++)
                 {
-                    var no = i;
-                    TextAnimation(texts[i], no);
+                    TextAnimation(texts[i], i);
                 }
             }).AddTo(this.gameObject);
 
