@@ -106,9 +106,9 @@ public class PenaltyShot : MonoBehaviour {
     }
 
     public float GetAim(Vector2 from, Vector2 to) {
-        var p = to.x - from.x;
-        var q = Mathf.Atan2(to.y - from.y, p) * Mathf.Rad2Deg;
-        return q;
+        var dx = to.x - from.x;
+        var angle = Mathf.Atan2(to.y - from.y, dx) * Mathf.Rad2Deg;
+        return angle;
     }
 
     private void OnDisable() {
