@@ -72,8 +72,8 @@ public class EnergyItem : MonoBehaviour
             .Subscribe(_ =>
             {
                 // 画面の上ほど落ちないように調整
-                float enemyRate = Mathf.InverseLerp(max.y, min.y, transform.position.y);
-                float speedRate = Mathf.Lerp(1f, 0.75f, enemyRate);
+                float heightRate = Mathf.InverseLerp(max.y, min.y, transform.position.y);
+                float speedRate = Mathf.Lerp(1f, 0.75f, heightRate);
 
                 // 下方向のベクトルを作る
                 Vector3 dir = gameObject.transform.rotation * new Vector3( 0, speed * speedMultiple * speedRate, 0);
