@@ -36,18 +36,18 @@ public class DropItemManager : SingletonMonoBehaviour<DropItemManager>
             action = GameAction.Instance;
         }
 
-        Unit Unit = _energyPool.Rent();
-        Unit.transform.position = from;
+        Unit unit = _energyPool.Rent();
+        unit.transform.position = from;
 
         // ドロップアイテムを追加
-        Unit.ObjectPlay(e => _energyPool.Return(e));
+        unit.ObjectPlay(e => _energyPool.Return(e));
 
-        Unit.gameObject.SetActive(true);
+        unit.gameObject.SetActive(true);
 
         float clampX = Mathf.Clamp(pos.x,min.x,max.x);
         float clampY = Mathf.Clamp(pos.y,min.y,max.y);
         
         // 弾がアイテムがドロップした場所に行く
-        Unit.transform.DOJump(new Vector2(clampX,clampY),1,1, 1).SetEase(Ease.Linear);
+        unit.transform.DOJump(new Vector2(clampX,clampY),1,1, 1).SetEase(Ease.Linear);
     }
 }
