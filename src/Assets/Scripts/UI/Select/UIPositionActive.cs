@@ -124,7 +124,7 @@ public class UIPositionActive : MonoBehaviour
                 //三角のゲージを管理
                 this.ObserveEveryValueChanged(_ => playerManager.createOption.Value).Subscribe(a =>
                 {
-                    SetTryWidthSize(a - 2);
+                    SetTriWidthSize(a - 2);
                 }).AddTo(gameObject);
 
                 return;
@@ -152,7 +152,7 @@ public class UIPositionActive : MonoBehaviour
                 //三角のゲージを管理
                 this.ObserveEveryValueChanged(_ => playerManager.boostAttack.Value).Subscribe(a =>
                 {
-                    SetTryWidthSize(a);
+                    SetTriWidthSize(a);
                 }).AddTo(gameObject);
 
                 return;
@@ -180,7 +180,7 @@ public class UIPositionActive : MonoBehaviour
                 //三角のゲージを管理
                 this.ObserveEveryValueChanged(_ => playerManager.boostCollectDistance.Value).Subscribe(a =>
                 {
-                    SetTryWidthSize(a);
+                    SetTriWidthSize(a);
                 }).AddTo(gameObject);
                 return;
             case OptionType.energyBoost:
@@ -206,7 +206,7 @@ public class UIPositionActive : MonoBehaviour
                 //三角のゲージを管理
                 this.ObserveEveryValueChanged(_ => playerManager.chargeTimeBooster.Value).Subscribe(a =>
                 {
-                    SetTryWidthSize(a);
+                    SetTriWidthSize(a);
                 }).AddTo(gameObject);
                 return;
             case OptionType.bulletBoost:
@@ -232,7 +232,7 @@ public class UIPositionActive : MonoBehaviour
                 //三角のゲージを管理
                 this.ObserveEveryValueChanged(_ => playerManager.playerBulletCount.Value).Subscribe(a =>
                 {
-                    SetTryWidthSize(a - 1);
+                    SetTriWidthSize(a - 1);
                 }).AddTo(gameObject);
                 return;
         }
@@ -299,7 +299,7 @@ public class UIPositionActive : MonoBehaviour
    /// テクスチャお幅を設定する
    /// </summary>
    /// <param name="count"></param>
-    public void SetTryWidthSize(int count)
+    public void SetTriWidthSize(int count)
     {
         float rate = Mathf.InverseLerp(0f, 10f, count);
         float result = Mathf.Lerp(0f, 100f, rate);
