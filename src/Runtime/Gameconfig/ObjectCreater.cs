@@ -45,8 +45,7 @@ public class ObjectCreater : MonoBehaviour
             {
                 if (enemyManager.createIndex.Value >=  enemyManager.enemyCreateCount)
                 {
-                    var changeBullet = UnityEngine.Random.Range(0, enemyManager.enemyBodyTypes.Length);
-                    enemyManager.bodyNumber.Value = changeBullet;
+                    enemyManager.bodyNumber.Value = UnityEngine.Random.Range(0, enemyManager.enemyBodyTypes.Length);
 
                     var enemyIndex = UnityEngine.Random.Range(0,enemyPackDatas.Count);
 
@@ -55,7 +54,7 @@ public class ObjectCreater : MonoBehaviour
                     SetEnemyBulletType(enemyData);
 
                     enemyManager.createIndex.Value = 0;
-                    enemyManager.onePosition = (Vector2)enemyManager.boss.transform.position;
+                    enemyManager.onePosition = enemyManager.boss.transform.position;
                     timer = enemyManager.enemyWaveCreateWait;
                     return;
                 }
@@ -84,7 +83,7 @@ public class ObjectCreater : MonoBehaviour
                 enemyManager.createIndex.Value = 0;
                 var index = UnityEngine.Random.Range(0,enemyManager.enemyBodyTypes.Length);
                 enemyManager.bodyNumber.Value = index;
-                enemyManager.onePosition = (Vector2)enemyManager.boss.transform.position;
+                enemyManager.onePosition = enemyManager.boss.transform.position;
                 timer = enemyManager.enemyWaveCreateWait;
             }).AddTo(this);
 
@@ -151,9 +150,9 @@ public class ObjectCreater : MonoBehaviour
         }
 
         enemyManager.middleSize = enemyData.middleSize;
-        enemyManager.shotCount = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotCount.x,(float)enemyData.shotCount.y,bulletRandom));
-        enemyManager.shotAngle = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotAngle.x,(float)enemyData.shotAngle.y,bulletRandom));
-        enemyManager.shotRepeat = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotRepeat.x,(float)enemyData.shotRepeat.y,bulletRandom));
+        enemyManager.shotCount = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotCount.x,enemyData.shotCount.y,bulletRandom));
+        enemyManager.shotAngle = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotAngle.x,enemyData.shotAngle.y,bulletRandom));
+        enemyManager.shotRepeat = Mathf.RoundToInt(Mathf.Lerp(enemyData.shotRepeat.x,enemyData.shotRepeat.y,bulletRandom));
         enemyManager.enemyShotSpeed = Mathf.Lerp(enemyData.enemyShotSpeed.x,enemyData.enemyShotSpeed.y,bulletRandom);
         enemyManager.enemyShotWait = Mathf.Lerp(enemyData.enemyShotWait.x,enemyData.enemyShotWait.y,bulletRandom);
         enemyManager.enemyMoveSpeed =  enemyManager.enemyShotSpeed / 2;
