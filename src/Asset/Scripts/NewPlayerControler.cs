@@ -354,13 +354,13 @@ public class NewPlayerControler : SkillReactiveUnit
 
     public void StartAnimation()
     {
-        Vector2 targetPosition = action.playerInput.camera.ViewportToWorldPoint(new Vector2(0.5f, -0.25f));
+        Vector2 startPosition = action.playerInput.camera.ViewportToWorldPoint(new Vector2(0.5f, -0.25f));
 
         Vector2 downPosition = action.playerInput.camera.ViewportToWorldPoint(new Vector2(0.5f, 0.3f));
         
         this.transform.DOMove(downPosition, startDuration)
             .SetEase(Ease.OutBack)
-            .From(targetPosition, true)
+            .From(startPosition, true)
             .OnUpdate(() => { playerManager.playerPosition.Value = transform.position; })
             .OnComplete(() => { sliderSet.enabled = true; });
     }
