@@ -533,11 +533,11 @@ public class NewPlayerControler : SkillReactiveUnit
         // ★ ここがポイント：総本数関係なく「弾ごとの横間隔」を固定！
         if (shotCount >= 2)
         {
-            float bulletWidthPixel = 0.5f;   // ← 弾の横幅（ワールド単位）
+            float bulletWidth = 0.5f;   // ← 弾の横幅（ワールド単位）
                                              // これが横方向のずれ量
 
             // 左右対称ずれ計算（2の倍数でも奇数でも綺麗に揃う魔法式）
-            float firstOffsetX = -(bulletWidthPixel * (shotCount - 1)) * 0.5f;
+            float firstOffsetX = -(bulletWidth * (shotCount - 1)) * 0.5f;
 
             Vector2 spawnPos = basePos;
             spawnPos.y += 0.25f;
@@ -545,7 +545,7 @@ public class NewPlayerControler : SkillReactiveUnit
             for (int i = 0; i < shotCount; i++)
             {
                 Vector2 pos = spawnPos;
-                pos.x += firstOffsetX + (bulletWidthPixel * i);
+                pos.x += firstOffsetX + (bulletWidth * i);
 
                 bulletManager.NormalBullet(pos, playerManager.bulletAngle.Value);
             }
