@@ -107,8 +107,7 @@ public class PenaltyShot : MonoBehaviour {
 
     public float GetAim(Vector2 from, Vector2 to) {
         var dx = to.x - from.x;
-        var angle = Mathf.Atan2(to.y - from.y, dx) * Mathf.Rad2Deg;
-        return angle;
+        return Mathf.Atan2(to.y - from.y, dx) * Mathf.Rad2Deg;
     }
 
     private void OnDisable() {

@@ -216,8 +216,7 @@ public class EnemyBullet : BattleUnit
         bulletPosition.y += (collider2d.bounds.extents.y + collider2d.offset.y) * Mathf.Sin(aim * Mathf.Deg2Rad);
 
         // 敵の弾の壁との当たり判定座標から、プレイヤーの座標までの距離を計算する
-        float distance = Mathf.Round(MathF.Sqrt((bulletPosition - playerManager.playerPosition.Value).sqrMagnitude) * 10) / 10;
-        return distance;
+        return Mathf.Round(MathF.Sqrt((bulletPosition - playerManager.playerPosition.Value).sqrMagnitude) * 10) / 10;
     }
 
     /// <summary>

@@ -106,8 +106,7 @@ public class EnemyBulletPuttern : SingletonMonoBehaviour<EnemyBulletPuttern>
     public float GetAim(Vector2 from, Vector2 to)
     {
         var dv = to.x - from.x;
-        var angle = Mathf.Atan2(to.y - from.y, dv) * Mathf.Rad2Deg;
-        return angle;
+        return Mathf.Atan2(to.y - from.y, dv) * Mathf.Rad2Deg;
     }
 
 }

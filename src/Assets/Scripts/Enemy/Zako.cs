@@ -424,8 +424,7 @@ public class Zako : BattleUnit
     {
         float x = to.x - from.x;
         float y = to.y - from.y;
-        var angle = Mathf.Atan2(y, x) * Mathf.Rad2Deg;
-        return angle;
+        return Mathf.Atan2(y, x) * Mathf.Rad2Deg;
     }
     public void HitAnimation()
     {

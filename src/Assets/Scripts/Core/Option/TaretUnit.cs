@@ -306,9 +306,7 @@ public class TaretUnit : MonoBehaviour
     {
         float dx = to.x - from.x;
 
-        float angle = Mathf.Atan2(to.y - from.y, dx) * Mathf.Rad2Deg;
-
-        return angle;
+        return Mathf.Atan2(to.y - from.y, dx) * Mathf.Rad2Deg;
     }
 
     public float SetAngle()
