@@ -23,7 +23,7 @@ public class GamepadFocusManager : SingletonMonoBehaviour<GamepadFocusManager>
             inputRebinding = FindObjectOfType<InputRebinding>();
 
         Observable.EveryUpdate()
-            .Select(_ => inputRebinding?.CurrentScheme ?? "KeyboardMouse")
+            .Select(_ => inputRebinding?.CurrentScheme ?? "Keyboard&Mouse")
             .DistinctUntilChanged()
             .Subscribe(OnSchemeChanged)
             .AddTo(this);
