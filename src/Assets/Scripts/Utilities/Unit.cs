@@ -17,7 +17,7 @@ public class Unit : MonoBehaviour
     private Transform parent = default;  //プールの指定先
 
     private System.Action limit;
-    private System.Action psCallBauk;
+    private System.Action psCallBack;
 
     /// <summary>
     /// 非アクティブ化時に起動するアクションを登録し、
