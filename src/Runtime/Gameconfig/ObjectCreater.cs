@@ -81,8 +81,7 @@ public class ObjectCreater : MonoBehaviour
             .Subscribe(_ =>
             {
                 enemyManager.createIndex.Value = 0;
-                var index = UnityEngine.Random.Range(0,enemyManager.enemyBodyTypes.Length);
-                enemyManager.bodyNumber.Value = index;
+                enemyManager.bodyNumber.Value = UnityEngine.Random.Range(0,enemyManager.enemyBodyTypes.Length);
                 enemyManager.onePosition = enemyManager.boss.transform.position;
                 timer = enemyManager.enemyWaveCreateWait;
             }).AddTo(this);
